@@ -2,8 +2,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Collections.Generic;
-using Community.CustomData;
-using Community.CustomServices;
 using Community.Services;
 using Newtonsoft.Json;
 using System.Linq;
@@ -14,33 +12,7 @@ namespace Community.Views
 {
     public partial class AppUsers : ContentPage
     {
-        List<Models.ApplicationUserList> _IlstAppUserAll = new List<Models.ApplicationUserList>();
 
-        #region InitializeControls
-        public AppUsers()
-        {
-            InitializeComponent();
-            // CreateUserCell runs for every cell the list creates, so each row gets its own swipe
-            // items and handlers.
-            lvlistview.ItemTemplate = new DataTemplate(CreateUserCell);
-            InitDesign();
-
-            lvlistview.ItemsSource = _IlstAppUserAll;
-            // The initial load starts from the constructor without being awaited, so the page can
-            // appear with the empty list before the server answers.
-            Button_Clicked(null, null);
-        }
-        void InitDesign()
-        {
-            try
-            {
-            }
-            catch (Exception ex)
-            {
-                CustomMessage.DisplayAlert("Error", ex.Message);
-            }
-        }
-        #endregion InitializeControls
         #region ItemTemplate
         ViewCell CreateUserCell()
         {
@@ -152,106 +124,6 @@ namespace Community.Views
             return label;
         }
         #endregion ItemTemplate
-        #region Button_Clicked
-        public async void Button_Clicked(object sender, EventArgs e)
-        {
-            IEnumerable<KeyValuePair<string, string>> qparams = new List<KeyValuePair<string, string>>
-                                    {
-                                        new KeyValuePair<string, string>("applicationid", Config._AppId),
-                                        new KeyValuePair<string, string>("usertypeid", "1,2,3,4,5,6,7"),
-                                        new KeyValuePair<string, string>("ignoreusertype", "false"),
-                                        new KeyValuePair<string, string>("ignorefilter", "true"),
-                                        new KeyValuePair<string, string>("status", "0"),
-                                    };
-            string _url = "/api/application/applicationuserlist?" + Utils.GetQueryString(qparams);
-            RequestResult<List<Models.ApplicationUserList>> _LUser = await ResponseHelper.Get<List<Models.ApplicationUserList>>(Config.RequestProvider, APITransaction("GET", 0, _url));
-            if (_LUser != null)
-            {
-                // An expired token logs the user out and stops here, so the list keeps whatever it
-                // showed before.
-                if (_LUser.StatusCode == Enums.HttpStatusCodes.TokenExpired)
-                {
-                    await App.LogOut();
-                    return;
-                }
-
-                // A warning, a not-found reply or a failure leaves the current rows in place
-                // rather than clearing them.
-                if (_LUser.ResultType == Enums.ApiResultTypes.Success && _LUser.ResultData != null)
-                {
-                    // ItemsSource is cleared and then reassigned because a plain List raises no
-                    // change notifications. Assigning the new list alone might not redraw the
-                    // rows.
-                    lvlistview.ItemsSource = null;
-                    _IlstAppUserAll = _LUser.ResultData;
-                    lvlistview.ItemsSource = _IlstAppUserAll;
-
-                    // Removing the handler before adding it keeps exactly one Refreshing
-                    // subscription, no matter how many times a load succeeds.
-                    lvlistview.Refreshing -= LvCatRef_Refreshing;
-                    lvlistview.Refreshing += LvCatRef_Refreshing;
-                }
-                else if (_LUser.StatusCode == Enums.HttpStatusCodes.NotFound || _LUser.ResultType == Enums.ApiResultTypes.Warning)
-                {
-                }
-            }
-        }
-
-        public async void Button_add(object sender, EventArgs e)
-        {
-            // Everything below runs only when the add-visibility setting parses to exactly 1. Any
-            // other number does nothing, silently.
-            if (byte.Parse(Config._ModuleUserVisibility._addvisible) == 1)
-            {
-
-                IEnumerable<KeyValuePair<string, string>> qparams = new List<KeyValuePair<string, string>>
-                       {
-                           new KeyValuePair<string, string>("applicationid", Config._AppId),
-                           new KeyValuePair<string, string>("usertypeid", "1,2,3,4,5,6,7"),
-                           new KeyValuePair<string, string>("ignoreusertype", "false"),
-                           new KeyValuePair<string, string>("ignorefilter", "false"),
-                           new KeyValuePair<string, string>("status", "0"),
-                       };
-                string _url = "/api/application/applicationuserlist?" + Utils.GetQueryString(qparams);
-                RequestResult<List<Models.ApplicationUserList>> _LUser = await ResponseHelper.Get<List<Models.ApplicationUserList>>(Config.RequestProvider, APITransaction("GET", 0, _url));
-                if (_LUser != null)
-                {
-                    if (_LUser.StatusCode == Enums.HttpStatusCodes.TokenExpired)
-                    {
-                        await App.LogOut();
-                        return;
-                    }
-
-                    if (_LUser.ResultType == Enums.ApiResultTypes.Success && _LUser.ResultData != null)
-                    {
-
-                        // Both settings are parsed as byte, so each must be a whole number from 0
-                        // to 255 or byte.Parse throws. The block only triggers when the count
-                        // equals the limit exactly. For example, a limit of "50" with 50 members
-                        // returned and approval set to "0" shows the alert and stops.
-                        if (_LUser.ResultData.Count() == byte.Parse(Config._MaxMemberLimit)
-                             && byte.Parse(Config._ApprovalRequired) == 0)
-                        {
-                            await CustomMessage.DisplayAlertError("Error", "You have reached limit. please contact to admin.");
-                            return;
-                        }
-
-                        // The limit was not hit, so txtest1 is hidden and txtest2 is shown.
-                        txtest1.IsVisible = false;
-                        txtest2.IsVisible = true;
-                    }
-                }
-            }
-        }
-        #endregion Button_Clicked
-
-
-
-        async void LvCatRef_Refreshing(object sender, EventArgs e)
-        {
-            // A pull-to-refresh reruns the full page load with the same query.
-            Button_Clicked(null, null);
-        }
 
 
     }

@@ -10,7 +10,6 @@ using Xamarin.Forms.Xaml;
 using Lang = Community.AppResources.Resources;
 namespace Community.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     [XamlFilePath("Views/DashBoard.xaml")]
     public partial class DashBoard : ContentPage
     {

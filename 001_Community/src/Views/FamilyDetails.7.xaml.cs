@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Community.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FamilyDetails : ContentPage
     {
         /// <summary>

@@ -3,7 +3,6 @@ namespace Community.Views
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
 
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Meetings : ContentPage
     {
         private ViewCell CreateMeetingCell()

@@ -10,7 +10,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Community.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Meetings : ContentPage
     {
         /// <summary>

@@ -12,68 +12,8 @@ using Xamarin.Forms.Xaml;
 
 namespace Community.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PersonDetails : ContentPage
     {
-		#region Constant Fields
-        const int minpage = 1;
-        #endregion
-
-		#region Fields
-        bool canCallScrubb = true;
-        int currentpage = minpage, totalpage = 5;
-        #endregion
-
-		#region Constructors
-		public PersonDetails()
-		{
-			InitializeComponent();
-		}
-		#endregion
-
-		#region Events Handlers
-		private void Cell_Appearing(object sender, EventArgs e)
-        {
-            try
-            {
-				// Skips paging while App.lstCommunity is empty, since there is nothing to page
-				// past.
-				if (App.lstCommunity.Count > 0)
-				{
-					var oncellitem = ((Cell)sender).BindingContext as CommunityModel;
-					// Paging advances only when the cell appearing is the last item currently in
-					// the source and pages remain; with minpage 1 and totalpage 5, at most four
-					// further loads happen.
-					if (collectionview.ItemsSource.OfType<CommunityModel>().Last() == oncellitem && currentpage < totalpage)
-					{
-						// Guards against repeated loads while the last cell keeps reappearing;
-						// once cleared here it is not set back to true in this class.
-						if (canCallScrubb)
-						{
-							currentpage++;
-							if (oncellitem.lstCommonList.Count > 1)
-							{
-								// When the item's own list has more than one entry, the view is
-								// scrolled to that entry's index instead of loading more data.
-								collectionview.ScrollTo(oncellitem.lstCommonList.Count - 1, position: ScrollToPosition.Start, animate: false);
-							}
-							else
-							{
-								canCallScrubb = false;
-								SetScrubbing();
-							}
-						}
-					}
-				}
-            }
-            catch (Exception ex)
-            {
-                // Errors are only written to the console, so a failed page load leaves the list as
-                // it is.
-                Console.WriteLine(ex.ToString());
-            }
-        }
-		#endregion
 
 		#region Data Templates
 		private ViewCell LoadPersonCell()

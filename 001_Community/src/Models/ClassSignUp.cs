@@ -24,5 +24,9 @@ namespace Community.Models
         public string communityname { get; set; }
         public string communityalias { get; set; }
         public string defaultlang { get; set; }
+        public string countrycode { get; set; }
+        public string communityarea { get; set; }
+        public string communitygroup { get; set; }
+        public string refmobileno { get; set; }
     }
 }

@@ -20,7 +20,7 @@ namespace Community.Services
     {
         /// <summary>
         /// Called with true only after an ad page was pushed; never called when no ad is shown, and
-        /// must be set before the request finishes or the call throws and is swallowed.
+        /// may stay unset.
         /// </summary>
         public Action<bool> GetAdvt { get; set; }
 
@@ -40,7 +40,7 @@ namespace Community.Services
 
 
         /// <summary>
-        /// Fire-and-forget from the constructor, so any failure (network, bad JSON, null callback)
+        /// Fire-and-forget from the constructor, so any failure (network, bad JSON)
         /// ends silently in the empty catch.
         /// </summary>
         async void LoadAdvt()
@@ -63,7 +63,7 @@ namespace Community.Services
                     if (img.advtimage != null) {
                         // The seconds value is truncated to int, so 4.9 becomes 4.
                         await AdvtOn.Navigation.PushAsync(new AdvertismentViewV2(img.advtimage, (int)img.seconds));
-                        GetAdvt(true);
+                        GetAdvt?.Invoke(true);
                     }
                 }
             }

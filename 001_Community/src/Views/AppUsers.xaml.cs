@@ -9,6 +9,7 @@ using Community.AppResources;
 using Xamarin.Forms.Xaml;
 using Community.Controls;
 using Newtonsoft.Json;
+using Community.Models;
 
 namespace Community.Views
 {
@@ -32,7 +33,7 @@ namespace Community.Views
                 ToolbarItem mnuHelp = new ToolbarItem();
                 {
                     mnuHelp = new ToolbarItem();
-                    mnuHelp.IconImageSource = ImageSource.FromResource("Community.Images.icon_info.png", null);
+                    mnuHelp.IconImageSource = ImageSource.FromResource("Community.Images.icon_info.png");
                     mnuHelp.Clicked += MnuHelp_Clicked;
                 }
                 this.ToolbarItems.Add(mnuHelp);

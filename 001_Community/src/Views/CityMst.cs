@@ -46,6 +46,14 @@ namespace Community.Views
 		public CityMst ()
 		{
 			InitializeComponent ();
+			Title = "Cities";
+			BindingContext = this;
+			if (InitData.UserType == 0 || InitData.UserType == 2)
+			{
+				FloatingActionButton.IsVisible = true;
+			}
+			// The list (re)loads each time it shows, also on return from the city form.
+			Appearing += CityMst_Appearing;
 		}
 
 		private void InitializeComponent()

@@ -121,10 +121,10 @@ namespace Community.Views
             }
         }
 
-        private void BtnDeletePhoto_Clicked(object sender, EventArgs e)
+        private async void BtnDeletePhoto_Clicked(object sender, EventArgs e)
         {
             overlay.IsVisible = true;
-            InitData.RemoveProfileImage(mID);
+            await InitData.RemoveProfileImage(mID);
             LoadImage(mID);
             Image_Selection.IsVisible = false;
             overlay.IsVisible = false;
@@ -188,7 +188,7 @@ namespace Community.Views
             try
             {
                 int native;
-                native = PickerDatas_Native.FirstOrDefault(x => x.cityname.Equals(PicNewNative.Items[PicNewNative.SelectedIndex])).cityid;
+                native = (int)PickerDatas_Native.FirstOrDefault(x => x.cityname.Equals(PicNewNative.Items[PicNewNative.SelectedIndex])).cityid;
                 HttpClient Client = new HttpClient();
                 HttpResponseMessage Clientmessage = await Client.GetAsync(InitData.URL + "family?nativeid=" + native);
                 string stringData = await Clientmessage.Content.ReadAsStringAsync();

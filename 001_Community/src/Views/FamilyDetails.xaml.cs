@@ -198,7 +198,7 @@ namespace Community.Views
                 emailid.Text = "";
                 PhotoImage = false;
                 imgPath = "";
-                myimg.Source = ImageSource.FromResource("Community.Images.icon_profile.png", null);            
+                myimg.Source = ImageSource.FromResource("Community.Images.icon_profile.png", (System.Reflection.Assembly)null);            
                 btn_deletephoto.IsVisible = false;
 
                 // Unchecking the lock re-enables gender, marital status and first name, which the

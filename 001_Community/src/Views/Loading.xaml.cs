@@ -104,6 +104,7 @@ namespace Community.Views
             // Sits outside the try so the location request still runs when the theme request
             // fails, returns null or gives bad data.
             await InitData.GetCurrentLocation();
+            InitData.OpenDashboard(InitData.LoginID);
 
         }
       

@@ -285,7 +285,7 @@ namespace Community.Views
             Launcher.OpenAsync(new Uri(InitData.EULAURL));
         }
 
-        private void SW_Agree_IsCheckedChanged(object sender, TappedEventArgs e)
+        private void SW_Agree_IsCheckedChanged(object sender, CheckedChangedEventArgs e)
         {
             if (SW_Agree.IsChecked)
                 BtnSubmit.IsEnabled = true;

@@ -19,8 +19,7 @@ namespace Community.Views
 
         /// <summary>
         /// Builds the row template for the list: a two-column grid (2* photo, 8* details) with one
-        /// auto-height row. The action button is not part of the template; it is added per cell in
-        /// Cell_Appearing once the binding context is known.
+        /// auto-height row. Cell_Appearing colours the row when the cell appears.
         /// </summary>
         object CreateMatrimonyCell()
         {

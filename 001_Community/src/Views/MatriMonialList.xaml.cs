@@ -7,6 +7,7 @@ using System.Net.Http;
 
 using Community.AppResources;
 using Community.Services;
+using Community.Models;
 
 using Newtonsoft.Json;
 using Xamarin.Essentials;
@@ -40,6 +41,7 @@ namespace Community.Views
         public MatriMonialList(string PageTitle)
         {
             InitializeComponent();
+            ListDetail.ItemTemplate = new DataTemplate(CreateMatrimonyCell);
 
             mTItle = PageTitle;
             Appearing += _Appring;

@@ -1,5 +1,6 @@
 using Community.AppResources;
 using Community.Controls;
+using Community.Models;
 using Community.Services;
 using Newtonsoft.Json;
 using Plugin.Screenshot;

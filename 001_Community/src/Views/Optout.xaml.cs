@@ -10,6 +10,7 @@ using Community.Pages;
 using Xamarin.Forms.Xaml;
 using Community.Controls;
 using Community.AppResources;
+using Community.Models;
 
 namespace Community.Views
 {
@@ -25,7 +26,7 @@ namespace Community.Views
             if (InitData.HelpURL != "")
             {
                 var myToolBarItem = new ToolbarItem();
-                myToolBarItem = new ToolbarItem { IconImageSource = ImageSource.FromResource("Community.Images.icon_info.png", null) };
+                myToolBarItem = new ToolbarItem { IconImageSource = ImageSource.FromResource("Community.Images.icon_info.png") };
                 myToolBarItem.Clicked += MnuHelp_Clicked;
                 this.ToolbarItems.Add(myToolBarItem);
             }

@@ -496,11 +496,11 @@ namespace Community.Views
             LoadData();
         }
 
-        private void btn_DeleteImage_Clicked(object sender, EventArgs e)
+        private async void btn_DeleteImage_Clicked(object sender, EventArgs e)
         {
             Settings_Selection.IsVisible = false;
             overlay.IsVisible = true;
-            InitData.RemoveProfileImage(mPersonID);
+            await InitData.RemoveProfileImage(mPersonID);
             overlay.IsVisible = false;
             isNewLoad = true;
             LoadData();

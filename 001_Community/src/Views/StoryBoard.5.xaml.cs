@@ -15,6 +15,9 @@ namespace Community.Views
 {
     public partial class StoryBoard : ContentPage
     {
+        object LoadListDetailItemTemplate() => CreateStoryCell();
+        object LoadImageViewerItemTemplate() => CreateMediaEditorTemplate().CreateContent();
+        object CreateMediaItem() => CreateMediaViewerTemplate().CreateContent();
 
         DataTemplate CreateMediaViewerTemplate()
         {

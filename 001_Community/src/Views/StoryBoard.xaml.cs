@@ -11,6 +11,8 @@ using Plugin.Media;
 using Community.Controls;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
+using PermissionStatus = Plugin.Permissions.Abstractions.PermissionStatus;
+using Community.Models;
 
 namespace Community.Views
 {

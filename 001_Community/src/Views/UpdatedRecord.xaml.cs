@@ -19,7 +19,7 @@ namespace Community.Views
     public partial class UpdatedRecord : ContentPage
     {
         /// <summary>
-        /// Fields are assigned in InitializeComponent, not by XAML loading, so any handler that
+        /// Fields are assigned in BuildPage, not by XAML loading, so any handler that
         /// runs before it (for example during a base constructor) would see them null.
         /// </summary>
         private SearchBar SearchinListView;
@@ -37,13 +37,16 @@ namespace Community.Views
         public UpdatedRecord()
         {
             InitializeComponent();
+            XamlItemTemplate = ((ListView)Content).ItemTemplate;
+            BuildPage();
+            LoadData();
         }
 
         /// <summary>
         /// Later children of the AbsoluteLayout draw on top: the popup covers the list and the busy
         /// overlay covers both.
         /// </summary>
-        private void InitializeComponent()
+        private void BuildPage()
         {
             SetDynamicResource(VisualElement.StyleProperty, "ContBack");
 

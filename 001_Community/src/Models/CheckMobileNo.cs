@@ -1,0 +1,7 @@
+namespace Community.Models
+{
+    public class CheckMobileNo
+    {
+        public int personid { get; set; }
+    }
+}

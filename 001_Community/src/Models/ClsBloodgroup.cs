@@ -1,0 +1,7 @@
+namespace Community.Models
+{
+    public class ClsBloodgroup
+    {
+        public string bloodgroup { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Community.Models
+{
+    public class ClsCommunityArea
+    {
+        public string communityarea { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Community.Models
+{
+    public class ClsCommunityGroup
+    {
+        public string communitygrouptitle { get; set; }
+        public string helpurl { get; set; }
+    }
+}

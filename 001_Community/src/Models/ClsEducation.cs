@@ -1,0 +1,7 @@
+namespace Community.Models
+{
+    public class ClsEducation
+    {
+        public string edutype { get; set; }
+    }
+}

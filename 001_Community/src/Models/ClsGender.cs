@@ -1,0 +1,8 @@
+namespace Community.Models
+{
+    public class ClsGender
+    {
+        public int genderid { get; set; }
+        public string gender { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Community.Models
+{
+    public class ClsMatstatus
+    {
+        public int statusid { get; set; }
+        public string statusname { get; set; }
+    }
+}

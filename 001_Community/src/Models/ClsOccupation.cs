@@ -1,0 +1,9 @@
+namespace Community.Models
+{
+    public class ClsOccupation
+    {
+        public int occuid { get; set; }
+        public string occupation { get; set; }
+        public bool isbusiness { get; set; }
+    }
+}

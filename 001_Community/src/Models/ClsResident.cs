@@ -1,0 +1,8 @@
+namespace Community.Models
+{
+    public class ClsResident
+    {
+        public int residentid { get; set; }
+        public string residenttype { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Community.Models
+{
+    public class MatrimonialCountry
+    {
+        public string country { get; set; }
+    }
+}

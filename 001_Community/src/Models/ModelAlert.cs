@@ -1,0 +1,7 @@
+namespace Community.Models
+{
+    public class ModelAlert
+    {
+        public string alert { get; set; }
+    }
+}

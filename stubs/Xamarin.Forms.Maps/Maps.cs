@@ -1,0 +1,369 @@
+// Stand-in for the Xamarin.Forms.Maps package: the map view and its geography types. There is no
+// map renderer here: a Map is a View that holds its pins, its region and its type, and the head's
+// screen loop clicks it through SendMapClicked. There is no geocoding service either, so Geocoder
+// finds nothing.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace Xamarin.Forms.Maps
+{
+    public enum MapType
+    {
+        Street,
+        Satellite,
+        Hybrid
+    }
+
+    public enum PinType
+    {
+        Generic,
+        Place,
+        SavedPin,
+        SearchResult
+    }
+
+    /// <summary>A point on the earth: latitude clamped to [-90, 90], longitude wrapped to [-180, 180].</summary>
+    public struct Position : IEquatable<Position>
+    {
+        public Position(double latitude, double longitude)
+        {
+            Latitude = Math.Min(Math.Max(latitude, -90.0), 90.0);
+            Longitude = Math.Abs(longitude) <= 180.0 ? longitude : ((longitude % 360.0) + 540.0) % 360.0 - 180.0;
+        }
+
+        public double Latitude { get; }
+
+        public double Longitude { get; }
+
+        public bool Equals(Position other) => Latitude == other.Latitude && Longitude == other.Longitude;
+
+        public override bool Equals(object obj) => obj is Position other && Equals(other);
+
+        public override int GetHashCode() => (Latitude, Longitude).GetHashCode();
+
+        public static bool operator ==(Position left, Position right) => left.Equals(right);
+
+        public static bool operator !=(Position left, Position right) => !left.Equals(right);
+
+        public override string ToString() => $"{Latitude}, {Longitude}";
+    }
+
+    /// <summary>A length on the ground.</summary>
+    public struct Distance : IEquatable<Distance>
+    {
+        private const double MetersPerMile = 1609.344;
+
+        public Distance(double meters)
+        {
+            Meters = meters;
+        }
+
+        public double Meters { get; }
+
+        public double Kilometers => Meters / 1000.0;
+
+        public double Miles => Meters / MetersPerMile;
+
+        public static Distance FromMeters(double meters) => new Distance(meters);
+
+        public static Distance FromKilometers(double kilometers) => new Distance(kilometers * 1000.0);
+
+        public static Distance FromMiles(double miles) => new Distance(miles * MetersPerMile);
+
+        public bool Equals(Distance other) => Meters == other.Meters;
+
+        public override bool Equals(object obj) => obj is Distance other && Equals(other);
+
+        public override int GetHashCode() => Meters.GetHashCode();
+
+        public static bool operator ==(Distance left, Distance right) => left.Equals(right);
+
+        public static bool operator !=(Distance left, Distance right) => !left.Equals(right);
+    }
+
+    /// <summary>A region of the map: its center and its extent in degrees.</summary>
+    public sealed class MapSpan
+    {
+        // Length of one degree of latitude (and of longitude at the equator), in meters.
+        private const double MetersPerDegree = 111_320.0;
+
+        public MapSpan(Position center, double latitudeDegrees, double longitudeDegrees)
+        {
+            Center = center;
+            LatitudeDegrees = Math.Min(Math.Abs(latitudeDegrees), 90.0);
+            LongitudeDegrees = Math.Min(Math.Abs(longitudeDegrees), 180.0);
+        }
+
+        public Position Center { get; }
+
+        public double LatitudeDegrees { get; }
+
+        public double LongitudeDegrees { get; }
+
+        /// <summary>Half the smaller side of the region.</summary>
+        public Distance Radius
+        {
+            get
+            {
+                double latMeters = LatitudeDegrees * MetersPerDegree;
+                double lonMeters = LongitudeDegrees * MetersPerDegree * Math.Cos(Center.Latitude * Math.PI / 180.0);
+                return Distance.FromMeters(Math.Min(latMeters, lonMeters) / 2.0);
+            }
+        }
+
+        /// <summary>The square region of side 2 x radius centered on center.</summary>
+        public static MapSpan FromCenterAndRadius(Position center, Distance radius)
+        {
+            double latDegrees = 2.0 * radius.Meters / MetersPerDegree;
+            double cos = Math.Cos(center.Latitude * Math.PI / 180.0);
+            double lonDegrees = cos > 1e-9 ? latDegrees / cos : 180.0;
+            return new MapSpan(center, latDegrees, lonDegrees);
+        }
+    }
+
+    public class MapClickedEventArgs : EventArgs
+    {
+        public MapClickedEventArgs(Position position)
+        {
+            Position = position;
+        }
+
+        public Position Position { get; }
+    }
+
+    /// <summary>A marker on the map.</summary>
+    public class Pin : Element
+    {
+        public static readonly BindableProperty TypeProperty =
+            BindableProperty.Create(nameof(Type), typeof(PinType), typeof(Pin), PinType.Generic);
+
+        public static readonly BindableProperty PositionProperty =
+            BindableProperty.Create(nameof(Position), typeof(Position), typeof(Pin), default(Position));
+
+        public static readonly BindableProperty AddressProperty =
+            BindableProperty.Create(nameof(Address), typeof(string), typeof(Pin), string.Empty);
+
+        public static readonly BindableProperty LabelProperty =
+            BindableProperty.Create(nameof(Label), typeof(string), typeof(Pin), default(string));
+
+        public PinType Type
+        {
+            get => (PinType)GetValue(TypeProperty);
+            set => SetValue(TypeProperty, value);
+        }
+
+        public Position Position
+        {
+            get => (Position)GetValue(PositionProperty);
+            set => SetValue(PositionProperty, value);
+        }
+
+        public string Address
+        {
+            get => (string)GetValue(AddressProperty);
+            set => SetValue(AddressProperty, value);
+        }
+
+        public string Label
+        {
+            get => (string)GetValue(LabelProperty);
+            set => SetValue(LabelProperty, value);
+        }
+    }
+
+    /// <summary>
+    /// The map view. Its pins are Pins, plus one pin per item of ItemsSource made from ItemTemplate
+    /// (the item is the pin's BindingContext). MoveToRegion sets VisibleRegion at once.
+    /// </summary>
+    public class Map : View, IEnumerable<Pin>
+    {
+        public static readonly BindableProperty MapTypeProperty =
+            BindableProperty.Create(nameof(MapType), typeof(MapType), typeof(Map), MapType.Street);
+
+        public static readonly BindableProperty IsShowingUserProperty =
+            BindableProperty.Create(nameof(IsShowingUser), typeof(bool), typeof(Map), false);
+
+        public static readonly BindableProperty TrafficEnabledProperty =
+            BindableProperty.Create(nameof(TrafficEnabled), typeof(bool), typeof(Map), false);
+
+        public static readonly BindableProperty HasScrollEnabledProperty =
+            BindableProperty.Create(nameof(HasScrollEnabled), typeof(bool), typeof(Map), true);
+
+        public static readonly BindableProperty HasZoomEnabledProperty =
+            BindableProperty.Create(nameof(HasZoomEnabled), typeof(bool), typeof(Map), true);
+
+        public static readonly BindableProperty ItemsSourceProperty =
+            BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(Map), default(IEnumerable),
+                propertyChanged: (b, o, n) => ((Map)b).OnItemsSourceChanged((IEnumerable)o, (IEnumerable)n));
+
+        public static readonly BindableProperty ItemTemplateProperty =
+            BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(Map), default(DataTemplate),
+                propertyChanged: (b, o, n) => ((Map)b).CreatePinsFromItems());
+
+        private readonly ObservableCollection<Pin> pins = new ObservableCollection<Pin>();
+        private readonly List<Pin> itemPins = new List<Pin>();
+
+        public Map()
+        {
+            VerticalOptions = HorizontalOptions = LayoutOptions.FillAndExpand;
+            pins.CollectionChanged += OnPinsChanged;
+        }
+
+        public Map(MapSpan region) : this()
+        {
+            MoveToRegion(region);
+        }
+
+        public event EventHandler<MapClickedEventArgs> MapClicked;
+
+        public IList<Pin> Pins => pins;
+
+        public MapType MapType
+        {
+            get => (MapType)GetValue(MapTypeProperty);
+            set => SetValue(MapTypeProperty, value);
+        }
+
+        public bool IsShowingUser
+        {
+            get => (bool)GetValue(IsShowingUserProperty);
+            set => SetValue(IsShowingUserProperty, value);
+        }
+
+        public bool TrafficEnabled
+        {
+            get => (bool)GetValue(TrafficEnabledProperty);
+            set => SetValue(TrafficEnabledProperty, value);
+        }
+
+        public bool HasScrollEnabled
+        {
+            get => (bool)GetValue(HasScrollEnabledProperty);
+            set => SetValue(HasScrollEnabledProperty, value);
+        }
+
+        public bool HasZoomEnabled
+        {
+            get => (bool)GetValue(HasZoomEnabledProperty);
+            set => SetValue(HasZoomEnabledProperty, value);
+        }
+
+        public IEnumerable ItemsSource
+        {
+            get => (IEnumerable)GetValue(ItemsSourceProperty);
+            set => SetValue(ItemsSourceProperty, value);
+        }
+
+        public DataTemplate ItemTemplate
+        {
+            get => (DataTemplate)GetValue(ItemTemplateProperty);
+            set => SetValue(ItemTemplateProperty, value);
+        }
+
+        /// <summary>The region last moved to; null until the map is moved.</summary>
+        public MapSpan VisibleRegion { get; private set; }
+
+        public void MoveToRegion(MapSpan mapSpan)
+        {
+            if (mapSpan == null)
+            {
+                throw new ArgumentNullException(nameof(mapSpan));
+            }
+            OnPropertyChanging(nameof(VisibleRegion));
+            VisibleRegion = mapSpan;
+            OnPropertyChanged(nameof(VisibleRegion));
+        }
+
+        /// <summary>Called by the head's screen loop: the user tapped the map at p.</summary>
+        public void SendMapClicked(Position p)
+        {
+            MapClicked?.Invoke(this, new MapClickedEventArgs(p));
+        }
+
+        public IEnumerator<Pin> GetEnumerator() => pins.GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+        private void OnPinsChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (e.NewItems != null)
+            {
+                foreach (Pin pin in e.NewItems)
+                {
+                    pin.Parent = this;
+                }
+            }
+            if (e.OldItems != null)
+            {
+                foreach (Pin pin in e.OldItems)
+                {
+                    pin.Parent = null;
+                }
+            }
+        }
+
+        private void OnItemsSourceChanged(IEnumerable oldItems, IEnumerable newItems)
+        {
+            if (oldItems is INotifyCollectionChanged oldObservable)
+            {
+                oldObservable.CollectionChanged -= OnItemsChanged;
+            }
+            if (newItems is INotifyCollectionChanged newObservable)
+            {
+                newObservable.CollectionChanged += OnItemsChanged;
+            }
+            CreatePinsFromItems();
+        }
+
+        private void OnItemsChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            CreatePinsFromItems();
+        }
+
+        private void CreatePinsFromItems()
+        {
+            foreach (var pin in itemPins)
+            {
+                pins.Remove(pin);
+            }
+            itemPins.Clear();
+
+            var template = ItemTemplate;
+            var items = ItemsSource;
+            if (template == null || items == null)
+            {
+                return;
+            }
+
+            foreach (var item in items.Cast<object>().ToList())
+            {
+                var chosen = template is DataTemplateSelector selector ? selector.SelectTemplate(item, this) : template;
+                if (chosen.CreateContent() is Pin pin)
+                {
+                    pin.BindingContext = item;
+                    itemPins.Add(pin);
+                    pins.Add(pin);
+                }
+            }
+        }
+    }
+
+    /// <summary>Address lookups. No geocoding service reaches this device: both lookups find nothing.</summary>
+    public class Geocoder
+    {
+        public Task<IEnumerable<Position>> GetPositionsForAddressAsync(string address)
+        {
+            return Task.FromResult(Enumerable.Empty<Position>());
+        }
+
+        public Task<IEnumerable<string>> GetAddressesForPositionAsync(Position position)
+        {
+            return Task.FromResult(Enumerable.Empty<string>());
+        }
+    }
+}

@@ -1,0 +1,99 @@
+// Stand-in for ZXing.Net.Mobile.Forms' ZXingBarcodeImageView: an Image showing a barcode. Whenever
+// its value, format or options change it encodes the value with ZXing.Net and shows the result
+// as a PNG; PngBytes holds that PNG so the screen and the tests can decode it.
+using System.IO;
+using Xamarin.Forms;
+using ZXing.Common;
+
+namespace ZXing.Net.Mobile.Forms
+{
+    public class ZXingBarcodeImageView : Image
+    {
+        private const int DefaultSize = 300;
+
+        public static readonly BindableProperty BarcodeFormatProperty =
+            BindableProperty.Create(nameof(BarcodeFormat), typeof(BarcodeFormat), typeof(ZXingBarcodeImageView), BarcodeFormat.QR_CODE,
+                propertyChanged: (b, o, n) => ((ZXingBarcodeImageView)b).Regenerate());
+
+        public static readonly BindableProperty BarcodeValueProperty =
+            BindableProperty.Create(nameof(BarcodeValue), typeof(string), typeof(ZXingBarcodeImageView), string.Empty,
+                propertyChanged: (b, o, n) => ((ZXingBarcodeImageView)b).Regenerate());
+
+        public static readonly BindableProperty BarcodeOptionsProperty =
+            BindableProperty.Create(nameof(BarcodeOptions), typeof(EncodingOptions), typeof(ZXingBarcodeImageView), default(EncodingOptions),
+                propertyChanged: (b, o, n) => ((ZXingBarcodeImageView)b).Regenerate());
+
+        public BarcodeFormat BarcodeFormat
+        {
+            get => (BarcodeFormat)GetValue(BarcodeFormatProperty);
+            set => SetValue(BarcodeFormatProperty, value);
+        }
+
+        public string BarcodeValue
+        {
+            get => (string)GetValue(BarcodeValueProperty);
+            set => SetValue(BarcodeValueProperty, value);
+        }
+
+        public EncodingOptions BarcodeOptions
+        {
+            get => (EncodingOptions)GetValue(BarcodeOptionsProperty);
+            set => SetValue(BarcodeOptionsProperty, value);
+        }
+
+        /// <summary>The PNG shown: BarcodeValue encoded; null when there is no value or it cannot be encoded.</summary>
+        public byte[] PngBytes { get; private set; }
+
+        /// <summary>Why the last value could not be encoded; null when it was.</summary>
+        public string EncodeError { get; private set; }
+
+        private void Regenerate()
+        {
+            var value = BarcodeValue;
+            PngBytes = null;
+            EncodeError = null;
+            if (string.IsNullOrEmpty(value))
+            {
+                Source = null;
+                return;
+            }
+
+            var options = BarcodeOptions ?? new EncodingOptions();
+            if (options.Width <= 0 || options.Height <= 0)
+            {
+                var copy = new EncodingOptions
+                {
+                    Width = options.Width > 0 ? options.Width : SizeOr(WidthRequest),
+                    Height = options.Height > 0 ? options.Height : SizeOr(HeightRequest),
+                };
+                foreach (var hint in options.Hints)
+                {
+                    if (!copy.Hints.ContainsKey(hint.Key))
+                    {
+                        copy.Hints[hint.Key] = hint.Value;
+                    }
+                }
+                options = copy;
+            }
+
+            try
+            {
+                var writer = new BarcodeWriterPixelData { Format = BarcodeFormat, Options = options };
+                var pixelData = writer.Write(value);
+                PngBytes = Png.FromBgra(pixelData.Pixels, pixelData.Width, pixelData.Height);
+                var png = PngBytes;
+                Source = ImageSource.FromStream(() => new MemoryStream(png));
+            }
+            catch (System.Exception ex)
+            {
+                EncodeError = ex.Message;
+                Source = null;
+            }
+        }
+
+        private static int SizeOr(double request)
+        {
+            return request > 0 ? (int)request : DefaultSize;
+        }
+    }
+}

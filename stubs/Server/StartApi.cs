@@ -57,7 +57,7 @@ public static class StartApi
                         && (x.MobileNo == mobile || x.AlternateNo == mobile) && (cc == "" || db.CountryCodeOf(x) == cc));
             if (p == null) return Api.Json(Array.Empty<object>());
             var otp = Req.Code(4);
-            db.SentCodes.Add(new SentCode { Kind = "LOGIN", CountryCode = cc, MobileNo = mobile, EmailId = p.EmailId, PersonId = p.PersonId, Code = otp, SentOn = DateTime.Now });
+            db.Send(new SentCode { Kind = "LOGIN", CountryCode = cc, MobileNo = mobile, EmailId = p.EmailId, PersonId = p.PersonId, Code = otp, SentOn = DateTime.Now });
             return Api.Json(new[] { new
             {
                 personid = p.PersonId, otp, mobileno = p.MobileNo, alternateno = p.AlternateNo,
@@ -198,7 +198,7 @@ public static class StartApi
         api.Map("FamilyDetails/SendOTP", r =>
         {
             var otp = Req.Code(4);
-            db.SentCodes.Add(new SentCode { Kind = "MOBILE", CountryCode = r.Str("countrycode"), MobileNo = r.Str("mobileno"), EmailId = r.Str("emailid"), Code = otp, SentOn = DateTime.Now });
+            db.Send(new SentCode { Kind = "MOBILE", CountryCode = r.Str("countrycode"), MobileNo = r.Str("mobileno"), EmailId = r.Str("emailid"), Code = otp, SentOn = DateTime.Now });
             return Api.Text(otp);
         });
         api.Map("signup", r =>
@@ -249,7 +249,7 @@ public static class StartApi
             var code = Req.Code(6);
             db.FamilyOf(p).OptOutCode = code;
             var main = db.MainOf(p.FamilyId) ?? p;
-            db.SentCodes.Add(new SentCode { Kind = "OPTOUT", CountryCode = db.CountryCodeOf(main), MobileNo = main.MobileNo, EmailId = main.EmailId, PersonId = p.PersonId, Code = code, SentOn = DateTime.Now });
+            db.Send(new SentCode { Kind = "OPTOUT", CountryCode = db.CountryCodeOf(main), MobileNo = main.MobileNo, EmailId = main.EmailId, PersonId = p.PersonId, Code = code, SentOn = DateTime.Now });
             return Api.Json(new[] { OptOutRow(db, p, code) });
         });
         api.Map("Optout", r =>

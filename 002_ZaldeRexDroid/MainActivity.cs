@@ -5,6 +5,7 @@
 // API setting, loads the app, and Main runs the screen loop on stdin/stdout.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Community;
 using DeviceStandIn;
@@ -51,6 +52,7 @@ namespace ZaldeRex.Droid
             Loop.Commands["scan"] = Scan;
             Loop.Commands["photo"] = Photo;
             Loop.Commands["push"] = Push;
+            Loop.Commands["map"] = MapTap;
             return Screen.Load(() => new App());
         }
 
@@ -89,6 +91,19 @@ namespace ZaldeRex.Droid
             CrossFirebasePushNotification.Current.OpenNotification(new Dictionary<string, object> { { "command", command ?? "" } });
         }
 
+        /// <summary>map &lt;name&gt; &lt;latitude&gt; &lt;longitude&gt;: the user taps that map at that point.</summary>
+        public static void MapTap(string args)
+        {
+            string name = Loop.First(args, out string rest);
+            string lat = Loop.First(rest, out string lon);
+            if (!double.TryParse(lat, NumberStyles.Float, CultureInfo.InvariantCulture, out var latitude)
+                || !double.TryParse(lon, NumberStyles.Float, CultureInfo.InvariantCulture, out var longitude))
+            {
+                throw new PhoneException("map needs a name, a latitude and a longitude");
+            }
+            Screen.Find<Xamarin.Forms.Maps.Map>(name).SendMapClicked(new Xamarin.Forms.Maps.Position(latitude, longitude));
+        }
+
         static int Main(string[] args)
         {
             string api = Environment.GetEnvironmentVariable("COMMUNITY_API_URL");
@@ -107,7 +122,7 @@ namespace ZaldeRex.Droid
                 {
                     Console.WriteLine("ZaldeRex.Droid [--api URL] [--device DIR]   (then screen loop commands on stdin)");
                     Console.WriteLine(Loop.Help);
-                    Console.WriteLine("          scan <text|png> | photo <png path> | push <command>");
+                    Console.WriteLine("          scan <text|png> | photo <png path> | push <command> | map <name> <lat> <lon>");
                     return 0;
                 }
                 else

@@ -185,6 +185,7 @@ namespace Phone
             string name = NameSuffix(e);
             string disabled = e is VisualElement v2 && !v2.IsEnabled && !(e is Layout) ? " (disabled)" : "";
             string tappable = e is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() && !(e is Layout) ? " (tap)" : "";
+            string red = e is InputView iv0 && iv0.BackgroundColor == Color.Red ? " (red)" : "";
             switch (e)
             {
                 case Page p when !(p is ContentPage):
@@ -209,10 +210,10 @@ namespace Phone
                         return;
                     }
                 case Entry en:
-                    lines.Add(indent + "[" + (NameOf(e) is string n1 ? n1 + ": " : "") + FieldText(en.Text, en.Placeholder, en.IsPassword) + "]" + (en.IsReadOnly ? " (read-only)" : "") + disabled);
+                    lines.Add(indent + "[" + (NameOf(e) is string n1 ? n1 + ": " : "") + FieldText(en.Text, en.Placeholder, en.IsPassword) + "]" + (en.IsReadOnly ? " (read-only)" : "") + disabled + red);
                     return;
                 case Editor ed:
-                    lines.Add(indent + "[" + (NameOf(e) is string n2 ? n2 + ": " : "") + FieldText(ed.Text, ed.Placeholder, false) + "]" + (ed.IsReadOnly ? " (read-only)" : "") + disabled);
+                    lines.Add(indent + "[" + (NameOf(e) is string n2 ? n2 + ": " : "") + FieldText(ed.Text, ed.Placeholder, false) + "]" + (ed.IsReadOnly ? " (read-only)" : "") + disabled + red);
                     return;
                 case SearchBar sbar:
                     lines.Add(indent + "[search" + (NameOf(e) is string n3 ? " " + n3 : "") + ": " + FieldText(sbar.Text, sbar.Placeholder, false) + "]" + disabled);
@@ -310,6 +311,12 @@ namespace Phone
 
         static string DescribeForeign(Element e)
         {
+            if (e.GetType().GetProperty("MapType")?.GetValue(e) is object mapType && e is System.Collections.IEnumerable mapPins)
+            {
+                // A map: its type and the positions of its pins.
+                var pins = mapPins.Cast<object>().Select(p => Value(p.GetType().GetProperty("Position")?.GetValue(p))).ToList();
+                return " " + mapType + (pins.Count > 0 ? " pin " + string.Join("; ", pins) : "");
+            }
             foreach (var prop in new[] { "BarcodeValue", "Text", "Source" })
             {
                 var p = e.GetType().GetProperty(prop);

@@ -116,7 +116,7 @@ namespace Phone
                 case Label l:
                     return l.Text ?? (l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : null);
                 case Button b:
-                    return b.Text;
+                    return string.IsNullOrEmpty(b.Text) ? SourceName(b.ImageSource) : b.Text;
                 case MenuItem m:
                     return string.IsNullOrEmpty(m.Text) ? SourceName(m.IconImageSource) : m.Text;
                 case Entry en:
@@ -980,6 +980,18 @@ namespace Phone
         }
 
         public static void Menu(int row) => Menu(row.ToString(CultureInfo.InvariantCulture));
+
+        /// <summary>Pulls a ListView down (pull to refresh), as a finger does when it is enabled.</summary>
+        public static void Refresh(string list)
+        {
+            RequireNoDialog();
+            var lv = FindList(list) as ListView ?? throw new PhoneException($"{list} is not a ListView");
+            if (!lv.IsPullToRefreshEnabled || lv.IsRefreshing)
+            {
+                throw new PhoneException($"{Describe(lv)} cannot be pulled to refresh now");
+            }
+            Act(() => ((IListViewController)lv).SendRefreshing());
+        }
 
         /// <summary>Lets virtual time pass: timers due fire, then the queue drains.</summary>
         public static void Wait(double seconds)

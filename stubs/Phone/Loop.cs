@@ -19,7 +19,7 @@ namespace Phone
 
         public const string Help =
             "commands: show | tap <name|text> | type <name> <text> | pick <name> <index|text> | row <list> <index> | check <name> |\n" +
-            "          swipe <list> <index> <item text> | answer <button text> | back | menu [<n>|<text>] | wait <seconds> | quit";
+            "          swipe <list> <index> <item text> | answer <button text> | back | refresh <list> | menu [<n>|<text>] | wait <seconds> | quit";
 
         /// <summary>Reads commands until quit or the end of input; prints the screen first and after each command.</summary>
         public static void Run(TextReader input, TextWriter output)
@@ -175,6 +175,9 @@ namespace Phone
                     return false;
                 case "back":
                     Screen.Back();
+                    return false;
+                case "refresh":
+                    Screen.Refresh(Unquote(rest));
                     return false;
                 case "menu":
                     Screen.Menu(Unquote(rest));

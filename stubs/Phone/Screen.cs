@@ -51,6 +51,9 @@ namespace Phone
                 Handset.DataDir = Path.GetFullPath(dataDir);
             }
             Directory.CreateDirectory(Handset.DataDir);
+            // The app's own folders (Environment.GetFolderPath) are on the phone, as on a device.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Handset.DataDir);
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Handset.DataDir);
             UiQueue.Init();
             UiQueue.Clear();
             Clock.Reset();

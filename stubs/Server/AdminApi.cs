@@ -45,12 +45,13 @@ public static class AdminApi
             return Api.Text("SUCCESS");
         });
 
+        // the app sends the swiped row's person and login date: everyone of that community logged in up to that day, the row's person too
         api.Map("misc/sendBulklogout", r =>
         {
             var caller = db.GetPerson(r.Int("personid"));
             var upto = Req.ParseDate(r.Str("logintime"))?.Date.AddDays(1) ?? DateTime.MaxValue;
             int cid = db.FamilyOf(caller)?.CommunityId ?? 0;
-            foreach (var p in db.Persons.Where(x => !x.IsDeleted && x.LoggedIn && x.LoginTime < upto && x.PersonId != caller?.PersonId && (cid == 0 || db.FamilyOf(x).CommunityId == cid)).ToList())
+            foreach (var p in db.Persons.Where(x => !x.IsDeleted && x.LoggedIn && x.LoginTime < upto && (cid == 0 || db.FamilyOf(x).CommunityId == cid)).ToList())
                 Logout(db, p);
             return Api.Text("SUCCESS");
         });

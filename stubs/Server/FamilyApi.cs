@@ -135,7 +135,9 @@ public static class FamilyApi
             var p = db.GetPerson(r.Has("id") ? r.Int("id") : r.Int("personid"));
             if (p == null) return Api.Text("Unknown person");
             if (p.PhotoImage == null) return Api.Text("No photo to rotate");
-            p.PhotoAngle = ((p.PhotoAngle + r.Int("Angle")) % 360 + 360) % 360;
+            var turned = PngRotate.Rotate(Convert.FromBase64String(p.PhotoImage), r.Int("Angle"));
+            if (turned != null) p.PhotoImage = Convert.ToBase64String(turned);
+            else p.PhotoAngle = ((p.PhotoAngle + r.Int("Angle")) % 360 + 360) % 360;
             return Api.Text("SUCCESS");
         });
 

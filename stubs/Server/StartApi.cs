@@ -46,7 +46,7 @@ public static class StartApi
                 familyid = p.FamilyId, usertype = p.UserType, communityarea = fam.CommunityArea, communitygroup = fam.CommunityGroup,
                 fullview = p.UserType == 0 || Rows.FamilyComplete(db, p.FamilyId),
                 allrelation = p.UserType == 0, sharelinktitle = com.ShareLinkTitle, industrytype = com.IndustryType,
-                transactionurl = com.TransactionUrl, appsversion = com.AppsVersion,
+                transactionurl = com.TransactionUrl, appsversion = db.Theme.Ver_Android,
             } });
         });
 
@@ -129,10 +129,9 @@ public static class StartApi
             var ev = db.Events.FirstOrDefault(e => e.EventId == r.Int("eventid"));
             if (p == null || ev == null) return Api.Json(Array.Empty<object>());
             var row = db.EventPresents.FirstOrDefault(x => x.EventId == ev.EventId && x.FamilyId == p.FamilyId);
-            if (row == null)
-                db.EventPresents.Add(row = new EventPresent { PresentId = db.NextId(db.EventPresents, x => x.PresentId), EventId = ev.EventId, FamilyId = p.FamilyId });
-            row.Presents++;
-            return Api.Json(new[] { new { personid = p.PersonId, membername = p.MemberName, noofpax = row.NoOfPax, presents = row.Presents } });
+            // a family with no booking has no dishes: nothing is counted
+            if (row != null) row.Presents++;
+            return Api.Json(new[] { new { personid = p.PersonId, membername = p.MemberName, noofpax = row?.NoOfPax ?? 0, presents = row?.Presents ?? 0 } });
         });
 
         api.Map("Events/RegisterMatrimonialMember", r =>

@@ -24,6 +24,8 @@ namespace Community.Views
         public AppUsers()
         {
             InitializeComponent();
+            // The list's IsRefreshing is bound to the page's IsBusy.
+            BindingContext = this;
             if (Device.RuntimePlatform == Device.Android)
             {
                 SearchinListView.HeightRequest = 40;

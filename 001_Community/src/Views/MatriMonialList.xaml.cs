@@ -19,7 +19,7 @@ namespace Community.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MatriMonialList : ContentPage
     {
-        private ObservableCollection<ClsMatriMonial> ListViewData;
+        private ObservableCollection<ClsMatriMonial> ListViewData = new ObservableCollection<ClsMatriMonial>();
         private ObservableCollection<MatrimonialCountry> ListCountryData;
         private ObservableCollection<ClsMatstatus> PickerStatus;
         private ObservableCollection<ClsMarriageable> PickerMarriageable;

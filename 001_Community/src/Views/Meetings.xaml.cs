@@ -143,6 +143,7 @@ namespace Community.Views
                         // minutesinfoedit flag controls only the minutes text.
                         PicMeetingType.IsEnabled = _items.agendaedit;
                         txtMinutesInfo.IsReadOnly = !_items.minutesinfoedit;
+                        txtMinutesInfo.IsEnabled = true;
                         startdate.IsEnabled = _items.agendaedit;
                         starttime.IsEnabled = _items.agendaedit;
                         enddate.IsEnabled = _items.agendaedit;

@@ -664,10 +664,10 @@ namespace Community.Views
         private async void btn_Download_Clicked(object sender, EventArgs e)
         {
             
-            var bytes = Convert.FromBase64String(mDatas.photoimage);
 
             try
             {
+                var bytes = Convert.FromBase64String(mDatas.photoimage);
                 string documentsPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
                 if (Device.RuntimePlatform == Device.Android)
                 {

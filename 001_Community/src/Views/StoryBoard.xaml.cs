@@ -86,6 +86,7 @@ namespace Community.Views
             catch (Exception e1)
             {
             }
+            ListDetail.IsRefreshing = false;
         }
         private void FloatingActionButton_Clicked(object sender, EventArgs e)
         {
@@ -127,7 +128,7 @@ namespace Community.Views
                 {
                     if (Media[x].medialocation== "Local")
                     {
-                        UploadImage(Media[x].path, StoryID);
+                        await UploadImage(Media[x].path, StoryID);
                     }
                 }
             }
@@ -155,7 +156,7 @@ namespace Community.Views
             AddEdit_Data.IsVisible = false;
             overlay.IsVisible = false;
         }
-        private async void UploadImage(string filePath, string storyid)
+        private async System.Threading.Tasks.Task UploadImage(string filePath, string storyid)
         {
             try
             {

@@ -24,6 +24,7 @@ namespace Community.Views
         /// </summary>
         DataTemplate XamlItemTemplate;
         int mID;
+        List<ModelUpdatedRecord> ListViewData = new List<ModelUpdatedRecord>();
 
         /// <summary>
         /// Loads the persons updated on or after the picked date.
@@ -36,27 +37,42 @@ namespace Community.Views
                 var httpClient = new HttpClient();
                 var response = await httpClient.PostAsync(InitData.URL + "FamilyDetails/UpdatedRecords?communityid=" + InitData.CommunityID.ToString() + "&date=" + PicDate.Date.ToString("dd-MMM-yyyy"), null);
                 var content = await response.Content.ReadAsStringAsync();
-                var items = JsonConvert.DeserializeObject<List<ModelUpdatedRecord>>(content) ?? new List<ModelUpdatedRecord>();
-                bool isRowEven = false;
-                foreach (var item in items)
-                {
-                    item.BackClr = Color.FromHex(Application.Current.Resources[isRowEven ? "ListviewOddRow" : "ListviewEvenRow"].ToString());
-                    isRowEven = !isRowEven;
-                }
-                var groups = new List<UpdatedGroup>();
-                foreach (var g in items.GroupBy(x => x.communityid))
-                {
-                    var group = new UpdatedGroup { communityid = g.Key, communityname = InitData.MyCommunityName };
-                    group.AddRange(g);
-                    groups.Add(group);
-                }
-                ListDetail.ItemsSource = groups;
-                RowCounts.Text = string.Format("{0} {1}", items.Count, AppResources.Resources.NoOfRecords);
+                ListViewData = JsonConvert.DeserializeObject<List<ModelUpdatedRecord>>(content) ?? new List<ModelUpdatedRecord>();
+                ShowRows();
             }
             catch (Exception)
             {
             }
             overlay.IsVisible = false;
+        }
+
+        /// <summary>
+        /// Lists the loaded persons whose name holds the search text, grouped by community.
+        /// </summary>
+        private void ShowRows()
+        {
+            var search = (SearchinListView.Text ?? "").ToUpper();
+            var items = ListViewData.Where(x => x.membername.ToUpper().Contains(search)).ToList();
+            bool isRowEven = false;
+            foreach (var item in items)
+            {
+                item.BackClr = Color.FromHex(Application.Current.Resources[isRowEven ? "ListviewOddRow" : "ListviewEvenRow"].ToString());
+                isRowEven = !isRowEven;
+            }
+            var groups = new List<UpdatedGroup>();
+            foreach (var g in items.GroupBy(x => x.communityid))
+            {
+                var group = new UpdatedGroup { communityid = g.Key, communityname = InitData.MyCommunityName };
+                group.AddRange(g);
+                groups.Add(group);
+            }
+            ListDetail.ItemsSource = groups;
+            RowCounts.Text = string.Format("{0} {1}", items.Count, AppResources.Resources.NoOfRecords);
+        }
+
+        private void SearchinListView_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            ShowRows();
         }
 
         private object LoadItemTemplate()

@@ -39,6 +39,7 @@ namespace Community.Views
             InitializeComponent();
             XamlItemTemplate = ((ListView)Content).ItemTemplate;
             BuildPage();
+            SearchinListView.TextChanged += SearchinListView_TextChanged;
             LoadData();
         }
 

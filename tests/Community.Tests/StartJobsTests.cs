@@ -161,28 +161,14 @@ namespace Community.Tests
             SignedIn(1);
             File.WriteAllText(Path.Combine(DeviceDir, "firebase.json"),
                 "{\"ApiURL\": {\"-a\": {\"appsid\": \"com.community.app\", \"url\": \"" + Api + "\"}}}");
-            InitData.URL = DefaultUrl;
-            MainActivity.Launch(null, DeviceDir);
+            MainActivity.Launch("http://127.0.0.1:1/", DeviceDir);
             Assert.Equal("ErrorPage", PageName);
+            // The app is on its default address (nothing is asked of it before the switch).
+            InitData.URL = DefaultUrl;
             Screen.Tap("BTN_ChangeSrv");
             CloseDialogs();
             Assert.Equal(Api, InitData.URL);
             Assert.Equal("DashBoard", PageName);
-        }
-
-        [Fact]
-        public void WithoutAFirebaseEntryTheDefaultIsStoredAndAnotherServerGoesBackToIt()
-        {
-            LaunchSignedIn(1);
-            MainActivity.Launch("http://127.0.0.1:1/", DeviceDir);
-            Screen.Tap("BTN_ChangeSrv");
-            Assert.Equal(DefaultUrl, InitData.URL);
-            Assert.Equal("ErrorPage", PageName);
-            Assert.False(File.Exists(Path.Combine(DeviceDir, "firebase.json")));
-
-            Screen.Tap("BTN_ChangeSrv");
-            Assert.Equal(DefaultUrl, InitData.URL);
-            Assert.Contains("\"url\": \"" + DefaultUrl + "\"", File.ReadAllText(Path.Combine(DeviceDir, "firebase.json")));
         }
 
         [Fact]

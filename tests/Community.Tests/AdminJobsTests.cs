@@ -15,9 +15,7 @@ namespace Community.Tests
     {
         void Open(int personId, int menuRow)
         {
-            Data.Adverts.Clear();
-            LaunchSignedIn(personId);
-            CloseDialogs();
+            OpenDashboard(personId);
             Screen.Menu(menuRow);
         }
 

@@ -53,6 +53,15 @@ namespace Community.Tests
             Launch();
         }
 
+        /// <summary>Signed in as this person with the dashboard shown: no ad, the start-up alert closed.</summary>
+        protected void OpenDashboard(int personId)
+        {
+            Data.Adverts.Clear();
+            LaunchSignedIn(personId);
+            CloseDialogs();
+            Assert.Equal("DashBoard", PageName);
+        }
+
         /// <summary>Answers every open alert with its cancel button, else its only button.</summary>
         protected void CloseDialogs()
         {

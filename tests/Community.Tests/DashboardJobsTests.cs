@@ -23,14 +23,6 @@ namespace Community.Tests
             Data.Adverts.Clear();
         }
 
-        /// <summary>Signs in and leaves the dashboard with no dialog open.</summary>
-        void OpenDashboard(int personId)
-        {
-            LaunchSignedIn(personId);
-            CloseDialogs();
-            Assert.Equal("DashBoard", PageName);
-        }
-
         /// <summary>Lets the app's HTTP answers arrive until the condition holds (a loaded machine answers late).</summary>
         static void Until(Func<bool> done)
         {

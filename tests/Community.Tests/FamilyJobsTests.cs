@@ -17,9 +17,7 @@ namespace Community.Tests
         /// <summary>Signed in, no ad, the start-up dialogs closed, My Family opened from the dashboard header.</summary>
         void OpenMyFamily(int personId)
         {
-            Data.Adverts.Clear();
-            LaunchSignedIn(personId);
-            CloseDialogs();
+            OpenDashboard(personId);
             Screen.Tap("LoggedName");
             Assert.Equal("FamilyDetails", PageName);
         }

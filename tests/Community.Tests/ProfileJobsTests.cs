@@ -19,17 +19,10 @@ namespace Community.Tests
 
         Person P(int id) => Data.Persons.First(p => p.PersonId == id);
 
-        void SignIn(int personId)
-        {
-            Data.Adverts.Clear();
-            LaunchSignedIn(personId);
-            CloseDialogs();
-        }
-
         /// <summary>Opens the profile as a PROFILE push does.</summary>
         void OpenProfile(int viewer, int personId)
         {
-            SignIn(viewer);
+            OpenDashboard(viewer);
             Screen.Run(() => MainActivity.Push("PROFILE:" + personId));
             Screen.Drain();
         }
@@ -135,7 +128,7 @@ namespace Community.Tests
         [Fact]
         public void FavouriteTogglesOnTheServerAndAMessageFromTheMatrimonialListIsStored()
         {
-            SignIn(1);
+            OpenDashboard(1);
             Screen.Tap("Matrimonial");
             Screen.Tap("BtnSearch");
             Screen.Row("ListDetail", 0);
@@ -162,7 +155,7 @@ namespace Community.Tests
         [Fact]
         public void AMessageOfTenCharactersOrLessIsNotSent()
         {
-            SignIn(1);
+            OpenDashboard(1);
             Screen.Tap("Matrimonial");
             Screen.Tap("BtnSearch");
             Screen.Row("ListDetail", 0);
@@ -307,7 +300,7 @@ namespace Community.Tests
         [Fact]
         public void AnotherFamilyFromAppUsersListsItsMembersAndARowOpensTheirProfile()
         {
-            SignIn(1);
+            OpenDashboard(1);
             Screen.Menu(2);
             Screen.Swipe("ListDetail", 1, "icon_family.png");
             Assert.Equal("ViewFamilyDetails", PageName);
@@ -323,7 +316,7 @@ namespace Community.Tests
         [Fact]
         public void UpdatedRecordsAreSearchedEditedAndGetALocalName()
         {
-            SignIn(1);
+            OpenDashboard(1);
             Screen.Menu(4);
             Screen.Type("PicDate", "2026-11-20");
             Screen.Tap("icon_dashboard_search.png");

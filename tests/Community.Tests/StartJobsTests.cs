@@ -18,15 +18,6 @@ namespace Community.Tests
     {
         const string DefaultUrl = "https://api-server.example/";
 
-        /// <summary>Signed in with the dashboard shown: no ad, the start-up alert closed.</summary>
-        void SignedIn(int personId)
-        {
-            Data.Adverts.Clear();
-            LaunchSignedIn(personId);
-            CloseDialogs();
-            Assert.Equal("DashBoard", PageName);
-        }
-
         void TypeMobile(string mobile)
         {
             Screen.Type("txtMobile", mobile);
@@ -158,7 +149,7 @@ namespace Community.Tests
         [Fact]
         public void TheAlternateServerFromFirebaseReopensTheApp()
         {
-            SignedIn(1);
+            OpenDashboard(1);
             File.WriteAllText(Path.Combine(DeviceDir, "firebase.json"),
                 "{\"ApiURL\": {\"-a\": {\"appsid\": \"com.community.app\", \"url\": \"" + Api + "\"}}}");
             MainActivity.Launch("http://127.0.0.1:1/", DeviceDir);
@@ -174,7 +165,7 @@ namespace Community.Tests
         [Fact]
         public void OptOutInTheHeadBlocksTheFamilyAndClosesTheApp()
         {
-            SignedIn(4);
+            OpenDashboard(4);
             var output = new StringBuilder();
             var head = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
             foreach (var arg in new[] { typeof(MainActivity).Assembly.Location, "--api", Api, "--device", DeviceDir })
@@ -216,7 +207,7 @@ namespace Community.Tests
         [InlineData("LOGOUT", "Login", "Sign In")]
         public void APushCommandOpensItsPage(string command, string page, string shown)
         {
-            SignedIn(1);
+            OpenDashboard(1);
             Data.Signups.Add(new Signup { SignupId = 1, SamajId = 1, FName = "Kiran", LName = "Desai", MobileNo = "9123456789", CountryCode = "91" });
             Screen.Run(() => MainActivity.Push(command));
             Assert.Equal(page, PageName);
@@ -227,7 +218,7 @@ namespace Community.Tests
         [Fact]
         public void TheMenuOpensEachPage()
         {
-            SignedIn(1);
+            OpenDashboard(1);
             var pages = new[] { "DashBoard", "Meetings", "AppUsers", "CityMst", "UpdatedRecord", "Optout" };
             for (int i = pages.Length - 1; i >= 0; i--)
             {

@@ -13,9 +13,7 @@ namespace Community.Tests
     {
         void Open(int personId, string tile)
         {
-            Data.Adverts.Clear();
-            LaunchSignedIn(personId);
-            CloseDialogs();
+            OpenDashboard(personId);
             Screen.Tap(tile);
         }
 

@@ -607,26 +607,11 @@ namespace Phone
         {
             RequireNoDialog();
             var target = Find(name);
-            Act(() =>
+            if (!(target is CheckBox || target is Switch || target is SwitchCell || target is RadioButton))
             {
-                RequireEnabled(target);
-                switch (target)
-                {
-                    case CheckBox cb:
-                        cb.IsChecked = !cb.IsChecked;
-                        return;
-                    case Switch sw:
-                        sw.IsToggled = !sw.IsToggled;
-                        return;
-                    case SwitchCell sc:
-                        sc.On = !sc.On;
-                        return;
-                    case RadioButton rb:
-                        rb.IsChecked = true;
-                        return;
-                }
                 throw new PhoneException($"{Describe(target)} has nothing to check");
-            });
+            }
+            Act(() => TapElement(target));
         }
 
         // ---------------------------------------------------------------- lists

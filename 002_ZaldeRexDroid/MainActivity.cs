@@ -118,13 +118,6 @@ namespace ZaldeRex.Droid
                 {
                     device = args[++i];
                 }
-                else if (args[i] == "--help" || args[i] == "-h")
-                {
-                    Console.WriteLine("ZaldeRex.Droid [--api URL] [--device DIR]   (then screen loop commands on stdin)");
-                    Console.WriteLine(Loop.Help);
-                    Console.WriteLine("          scan <text|png> | photo <png path> | push <command> | map <name> <lat> <lon>");
-                    return 0;
-                }
                 else
                 {
                     Console.Error.WriteLine("unknown argument " + args[i]);

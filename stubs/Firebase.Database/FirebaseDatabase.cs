@@ -18,15 +18,12 @@ namespace Firebase.Database
     {
         public FirebaseClient(string baseUrl)
         {
-            BaseUrl = baseUrl;
         }
-
-        public string BaseUrl { get; }
 
         /// <summary>The node named resourceName at the root of the database.</summary>
         public ChildQuery Child(string resourceName)
         {
-            return new ChildQuery(this, resourceName);
+            return new ChildQuery(resourceName);
         }
     }
 
@@ -145,17 +142,9 @@ namespace Firebase.Database.Query
     {
         private readonly string[] path;
 
-        internal ChildQuery(FirebaseClient client, string path)
+        internal ChildQuery(string path)
         {
-            Client = client;
             this.path = path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
-        }
-
-        public FirebaseClient Client { get; }
-
-        public ChildQuery Child(string resourceName)
-        {
-            return new ChildQuery(Client, string.Join("/", path) + "/" + resourceName);
         }
 
         /// <summary>The children of this node, each with its key; empty when the node has none.</summary>
@@ -168,32 +157,12 @@ namespace Firebase.Database.Query
             return Task.FromResult<IReadOnlyCollection<FirebaseObject<T>>>(items);
         }
 
-        /// <summary>The value of this node, or default when it does not exist.</summary>
-        public Task<T> OnceSingleAsync<T>()
-        {
-            return Task.FromResult(Store.Read(path, node => node == null ? default : node.ToObject<T>()));
-        }
-
         /// <summary>Adds obj as a new child under a generated key.</summary>
         public Task<FirebaseObject<T>> PostAsync<T>(T obj)
         {
             var key = Store.NewKey();
             Store.Write(path.Concat(new[] { key }).ToList(), ToToken(obj));
             return Task.FromResult(new FirebaseObject<T>(key, obj));
-        }
-
-        /// <summary>Sets this node to obj, replacing what it held.</summary>
-        public Task PutAsync<T>(T obj)
-        {
-            Store.Write(path, ToToken(obj));
-            return Task.CompletedTask;
-        }
-
-        /// <summary>Removes this node.</summary>
-        public Task DeleteAsync()
-        {
-            Store.Write(path, null);
-            return Task.CompletedTask;
         }
 
         private static JToken ToToken(object obj)

@@ -23,17 +23,6 @@ namespace Phone
         /// <summary>Virtual time since the phone started.</summary>
         public static TimeSpan Now { get; private set; }
 
-        public static int PendingTimers
-        {
-            get
-            {
-                lock (timers)
-                {
-                    return timers.Count;
-                }
-            }
-        }
-
         public static void StartTimer(TimeSpan interval, Func<bool> callback)
         {
             if (callback == null)

@@ -21,15 +21,13 @@ namespace Phone
     {
         readonly Action<object> result;
 
-        internal Dialog(DialogKind kind, Page page, string title, string message, string accept, string cancel, string destruction, IEnumerable<string> buttons, Action<object> result)
+        internal Dialog(DialogKind kind, string title, string message, string accept, string cancel, string destruction, IEnumerable<string> buttons, Action<object> result)
         {
             Kind = kind;
-            Page = page;
             Title = title;
             Message = message;
             Accept = accept;
             Cancel = cancel;
-            Destruction = destruction;
             this.result = result;
             var all = new List<string>();
             if (kind == DialogKind.ActionSheet)
@@ -60,9 +58,6 @@ namespace Phone
 
         public DialogKind Kind { get; }
 
-        /// <summary>The page that asked.</summary>
-        public Page Page { get; }
-
         public string Title { get; }
 
         public string Message { get; }
@@ -70,8 +65,6 @@ namespace Phone
         public string Accept { get; }
 
         public string Cancel { get; }
-
-        public string Destruction { get; }
 
         /// <summary>The buttons in the order they show (an action sheet: destruction, buttons, cancel).</summary>
         public IReadOnlyList<string> Buttons { get; }
@@ -187,9 +180,6 @@ namespace Phone
             }
         }
 
-        /// <summary>Raised when a dialog opens.</summary>
-        public static event Action<Dialog> Opened;
-
         internal static void Remove(Dialog d)
         {
             lock (open)
@@ -212,7 +202,6 @@ namespace Phone
             {
                 open.Add(d);
             }
-            Opened?.Invoke(d);
         }
 
         internal static void Subscribe()
@@ -225,15 +214,15 @@ namespace Phone
             UiQueue.DialogPending = () => Current != null;
             MessagingCenter.Subscribe<Page, AlertArguments>(subscriber, Page.AlertSignalName, (page, a) =>
             {
-                Add(new Dialog(DialogKind.Alert, page, a.Title, a.Message, a.Accept, a.Cancel, null, null, v => a.SetResult((bool)v)));
+                Add(new Dialog(DialogKind.Alert, a.Title, a.Message, a.Accept, a.Cancel, null, null, v => a.SetResult((bool)v)));
             });
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(subscriber, Page.ActionSheetSignalName, (page, a) =>
             {
-                Add(new Dialog(DialogKind.ActionSheet, page, a.Title, null, null, a.Cancel, a.Destruction, a.Buttons?.ToList(), v => a.SetResult((string)v)));
+                Add(new Dialog(DialogKind.ActionSheet, a.Title, null, null, a.Cancel, a.Destruction, a.Buttons?.ToList(), v => a.SetResult((string)v)));
             });
             MessagingCenter.Subscribe<Page, PromptArguments>(subscriber, Page.PromptSignalName, (page, a) =>
             {
-                Add(new Dialog(DialogKind.Prompt, page, a.Title, a.Message, a.Accept, a.Cancel, null, null, v => a.SetResult((string)v))
+                Add(new Dialog(DialogKind.Prompt, a.Title, a.Message, a.Accept, a.Cancel, null, null, v => a.SetResult((string)v))
                 {
                     Text = a.InitialValue,
                     Placeholder = a.Placeholder

@@ -15,7 +15,7 @@ namespace Phone
         public static readonly Dictionary<string, Action<string>> Commands = new Dictionary<string, Action<string>>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>Whether each command line is echoed ("&gt; line") before its screen.</summary>
-        public static bool Echo { get; set; } = true;
+        public static bool Echo { get; } = true;
 
         public const string Help =
             "commands: show | tap <name|text> | type <name> <text> | pick <name> <index|text> | row <list> <index> | check <name> |\n" +

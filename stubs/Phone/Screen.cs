@@ -23,7 +23,7 @@ namespace Phone
         static int errorMark;
 
         /// <summary>The most rows of a list the dump shows (and the phone realizes).</summary>
-        public static int MaxRows { get; set; } = 50;
+        public static int MaxRows { get; } = 50;
 
         /// <summary>The app's exceptions caught on the UI, as "Type: message" lines, oldest first.</summary>
         public static IReadOnlyList<string> Errors
@@ -207,16 +207,6 @@ namespace Phone
                 var root = ShownRoot();
                 Descend(root, list, false);
                 return list;
-            }
-        }
-
-        /// <summary>The app's modal stack (Application.Current.MainPage.Navigation.ModalStack).</summary>
-        public static IReadOnlyList<Page> ModalStack
-        {
-            get
-            {
-                var main = Application.Current?.MainPage;
-                return main == null ? (IReadOnlyList<Page>)new Page[0] : main.Navigation.ModalStack;
             }
         }
 

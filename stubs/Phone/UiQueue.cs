@@ -22,13 +22,13 @@ namespace Phone
         public static readonly UiSynchronizationContext Context = new UiSynchronizationContext();
 
         /// <summary>How long the queue must stay empty (no HTTP call in flight) before a drain ends.</summary>
-        public static int QuietMilliseconds { get; set; } = 100;
+        public static int QuietMilliseconds { get; } = 100;
 
         /// <summary>How long to wait instead while an async void handler started on the UI is still running and no dialog waits.</summary>
-        public static int PatienceMilliseconds { get; set; } = 1200;
+        public static int PatienceMilliseconds { get; } = 1200;
 
         /// <summary>The longest one drain may take.</summary>
-        public static double TimeoutSeconds { get; set; } = 20;
+        public static double TimeoutSeconds { get; } = 20;
 
         /// <summary>Exceptions thrown by the app's code while it ran on the UI.</summary>
         public static event Action<Exception> Error;
@@ -42,8 +42,6 @@ namespace Phone
         internal static Func<bool> DialogPending = () => false;
 
         public static bool IsUiThread => Volatile.Read(ref uiThread) == Environment.CurrentManagedThreadId;
-
-        public static int Count => queue.Count;
 
         /// <summary>HTTP requests of this process that have started and not yet finished.</summary>
         public static int HttpInFlight => Volatile.Read(ref HttpWatch.InFlight);

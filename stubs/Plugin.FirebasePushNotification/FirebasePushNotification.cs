@@ -9,59 +9,30 @@ namespace Plugin.FirebasePushNotification
 {
     public class FirebasePushNotificationResponseEventArgs : EventArgs
     {
-        public FirebasePushNotificationResponseEventArgs(IDictionary<string, object> data, string identifier = "")
+        public FirebasePushNotificationResponseEventArgs(IDictionary<string, object> data)
         {
             Data = data;
-            Identifier = identifier;
         }
 
         /// <summary>The notification's data payload.</summary>
         public IDictionary<string, object> Data { get; }
-
-        /// <summary>The action the user chose on the notification; empty for a tap on it.</summary>
-        public string Identifier { get; }
     }
 
     public delegate void FirebasePushNotificationResponseEventHandler(object source, FirebasePushNotificationResponseEventArgs e);
-
-    public interface IFirebasePushNotification
-    {
-        /// <summary>Raised when the user opens a notification.</summary>
-        event FirebasePushNotificationResponseEventHandler OnNotificationOpened;
-
-        void RegisterForPushNotifications();
-
-        void Subscribe(string topic);
-    }
 
     public static class CrossFirebasePushNotification
     {
         public static DevicePushNotification Current { get; } = new DevicePushNotification();
     }
 
-    public class DevicePushNotification : IFirebasePushNotification
+    public class DevicePushNotification
     {
-        private readonly List<string> topics = new List<string>();
-
+        /// <summary>Raised when the user opens a notification.</summary>
         public event FirebasePushNotificationResponseEventHandler OnNotificationOpened;
 
-        /// <summary>True once the app asked to be registered.</summary>
-        public bool IsRegistered { get; private set; }
-
-        /// <summary>The topics the app subscribed to.</summary>
-        public IReadOnlyList<string> SubscribedTopics => topics;
-
+        /// <summary>No push service reaches this device: there is nothing to register with.</summary>
         public void RegisterForPushNotifications()
         {
-            IsRegistered = true;
-        }
-
-        public void Subscribe(string topic)
-        {
-            if (!topics.Contains(topic))
-            {
-                topics.Add(topic);
-            }
         }
 
         /// <summary>Called by the head: the user opened a notification carrying this data.</summary>

@@ -19,14 +19,6 @@ namespace Xamarin.Forms.Maps
         Hybrid
     }
 
-    public enum PinType
-    {
-        Generic,
-        Place,
-        SavedPin,
-        SearchResult
-    }
-
     /// <summary>A point on the earth: latitude clamped to [-90, 90], longitude wrapped to [-180, 180].</summary>
     public struct Position : IEquatable<Position>
     {
@@ -46,18 +38,12 @@ namespace Xamarin.Forms.Maps
 
         public override int GetHashCode() => (Latitude, Longitude).GetHashCode();
 
-        public static bool operator ==(Position left, Position right) => left.Equals(right);
-
-        public static bool operator !=(Position left, Position right) => !left.Equals(right);
-
         public override string ToString() => $"{Latitude}, {Longitude}";
     }
 
     /// <summary>A length on the ground.</summary>
-    public struct Distance : IEquatable<Distance>
+    public struct Distance
     {
-        private const double MetersPerMile = 1609.344;
-
         public Distance(double meters)
         {
             Meters = meters;
@@ -65,25 +51,7 @@ namespace Xamarin.Forms.Maps
 
         public double Meters { get; }
 
-        public double Kilometers => Meters / 1000.0;
-
-        public double Miles => Meters / MetersPerMile;
-
         public static Distance FromMeters(double meters) => new Distance(meters);
-
-        public static Distance FromKilometers(double kilometers) => new Distance(kilometers * 1000.0);
-
-        public static Distance FromMiles(double miles) => new Distance(miles * MetersPerMile);
-
-        public bool Equals(Distance other) => Meters == other.Meters;
-
-        public override bool Equals(object obj) => obj is Distance other && Equals(other);
-
-        public override int GetHashCode() => Meters.GetHashCode();
-
-        public static bool operator ==(Distance left, Distance right) => left.Equals(right);
-
-        public static bool operator !=(Distance left, Distance right) => !left.Equals(right);
     }
 
     /// <summary>A region of the map: its center and its extent in degrees.</summary>
@@ -104,17 +72,6 @@ namespace Xamarin.Forms.Maps
         public double LatitudeDegrees { get; }
 
         public double LongitudeDegrees { get; }
-
-        /// <summary>Half the smaller side of the region.</summary>
-        public Distance Radius
-        {
-            get
-            {
-                double latMeters = LatitudeDegrees * MetersPerDegree;
-                double lonMeters = LongitudeDegrees * MetersPerDegree * Math.Cos(Center.Latitude * Math.PI / 180.0);
-                return Distance.FromMeters(Math.Min(latMeters, lonMeters) / 2.0);
-            }
-        }
 
         /// <summary>The square region of side 2 x radius centered on center.</summary>
         public static MapSpan FromCenterAndRadius(Position center, Distance radius)
@@ -139,34 +96,16 @@ namespace Xamarin.Forms.Maps
     /// <summary>A marker on the map.</summary>
     public class Pin : Element
     {
-        public static readonly BindableProperty TypeProperty =
-            BindableProperty.Create(nameof(Type), typeof(PinType), typeof(Pin), PinType.Generic);
-
         public static readonly BindableProperty PositionProperty =
             BindableProperty.Create(nameof(Position), typeof(Position), typeof(Pin), default(Position));
 
-        public static readonly BindableProperty AddressProperty =
-            BindableProperty.Create(nameof(Address), typeof(string), typeof(Pin), string.Empty);
-
         public static readonly BindableProperty LabelProperty =
             BindableProperty.Create(nameof(Label), typeof(string), typeof(Pin), default(string));
-
-        public PinType Type
-        {
-            get => (PinType)GetValue(TypeProperty);
-            set => SetValue(TypeProperty, value);
-        }
 
         public Position Position
         {
             get => (Position)GetValue(PositionProperty);
             set => SetValue(PositionProperty, value);
-        }
-
-        public string Address
-        {
-            get => (string)GetValue(AddressProperty);
-            set => SetValue(AddressProperty, value);
         }
 
         public string Label
@@ -185,18 +124,6 @@ namespace Xamarin.Forms.Maps
         public static readonly BindableProperty MapTypeProperty =
             BindableProperty.Create(nameof(MapType), typeof(MapType), typeof(Map), MapType.Street);
 
-        public static readonly BindableProperty IsShowingUserProperty =
-            BindableProperty.Create(nameof(IsShowingUser), typeof(bool), typeof(Map), false);
-
-        public static readonly BindableProperty TrafficEnabledProperty =
-            BindableProperty.Create(nameof(TrafficEnabled), typeof(bool), typeof(Map), false);
-
-        public static readonly BindableProperty HasScrollEnabledProperty =
-            BindableProperty.Create(nameof(HasScrollEnabled), typeof(bool), typeof(Map), true);
-
-        public static readonly BindableProperty HasZoomEnabledProperty =
-            BindableProperty.Create(nameof(HasZoomEnabled), typeof(bool), typeof(Map), true);
-
         public static readonly BindableProperty ItemsSourceProperty =
             BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(Map), default(IEnumerable),
                 propertyChanged: (b, o, n) => ((Map)b).OnItemsSourceChanged((IEnumerable)o, (IEnumerable)n));
@@ -214,11 +141,6 @@ namespace Xamarin.Forms.Maps
             pins.CollectionChanged += OnPinsChanged;
         }
 
-        public Map(MapSpan region) : this()
-        {
-            MoveToRegion(region);
-        }
-
         public event EventHandler<MapClickedEventArgs> MapClicked;
 
         public IList<Pin> Pins => pins;
@@ -227,30 +149,6 @@ namespace Xamarin.Forms.Maps
         {
             get => (MapType)GetValue(MapTypeProperty);
             set => SetValue(MapTypeProperty, value);
-        }
-
-        public bool IsShowingUser
-        {
-            get => (bool)GetValue(IsShowingUserProperty);
-            set => SetValue(IsShowingUserProperty, value);
-        }
-
-        public bool TrafficEnabled
-        {
-            get => (bool)GetValue(TrafficEnabledProperty);
-            set => SetValue(TrafficEnabledProperty, value);
-        }
-
-        public bool HasScrollEnabled
-        {
-            get => (bool)GetValue(HasScrollEnabledProperty);
-            set => SetValue(HasScrollEnabledProperty, value);
-        }
-
-        public bool HasZoomEnabled
-        {
-            get => (bool)GetValue(HasZoomEnabledProperty);
-            set => SetValue(HasZoomEnabledProperty, value);
         }
 
         public IEnumerable ItemsSource
@@ -353,17 +251,12 @@ namespace Xamarin.Forms.Maps
         }
     }
 
-    /// <summary>Address lookups. No geocoding service reaches this device: both lookups find nothing.</summary>
+    /// <summary>Address lookups. No geocoding service reaches this device: every lookup finds nothing.</summary>
     public class Geocoder
     {
         public Task<IEnumerable<Position>> GetPositionsForAddressAsync(string address)
         {
             return Task.FromResult(Enumerable.Empty<Position>());
-        }
-
-        public Task<IEnumerable<string>> GetAddressesForPositionAsync(Position position)
-        {
-            return Task.FromResult(Enumerable.Empty<string>());
         }
     }
 }

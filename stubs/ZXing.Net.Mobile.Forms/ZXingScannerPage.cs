@@ -17,9 +17,6 @@ namespace ZXing.Net.Mobile.Forms
         public static readonly BindableProperty IsScanningProperty =
             BindableProperty.Create(nameof(IsScanning), typeof(bool), typeof(ZXingScannerPage), true);
 
-        public static readonly BindableProperty IsAnalyzingProperty =
-            BindableProperty.Create(nameof(IsAnalyzing), typeof(bool), typeof(ZXingScannerPage), true);
-
         public static readonly BindableProperty IsTorchOnProperty =
             BindableProperty.Create(nameof(IsTorchOn), typeof(bool), typeof(ZXingScannerPage), false);
 
@@ -29,29 +26,19 @@ namespace ZXing.Net.Mobile.Forms
         public ZXingScannerPage(MobileBarcodeScanningOptions options = null, View customOverlay = null)
         {
             Options = options ?? MobileBarcodeScanningOptions.Default;
-            Overlay = customOverlay ?? new ZXingDefaultOverlay();
-            Content = Overlay;
+            Content = customOverlay ?? new ZXingDefaultOverlay();
         }
 
-        /// <summary>Raised with each code read while the page scans and analyzes.</summary>
+        /// <summary>Raised with each code read while the page scans.</summary>
         public event ScanResultDelegate OnScanResult;
 
         public MobileBarcodeScanningOptions Options { get; }
-
-        public View Overlay { get; }
 
         /// <summary>The camera runs; true from the start (the page starts it as it appears) until set false.</summary>
         public bool IsScanning
         {
             get => (bool)GetValue(IsScanningProperty);
             set => SetValue(IsScanningProperty, value);
-        }
-
-        /// <summary>Frames are decoded; when false, frames are ignored.</summary>
-        public bool IsAnalyzing
-        {
-            get => (bool)GetValue(IsAnalyzingProperty);
-            set => SetValue(IsAnalyzingProperty, value);
         }
 
         public bool IsTorchOn
@@ -86,12 +73,12 @@ namespace ZXing.Net.Mobile.Forms
         /// <summary>
         /// Called by the head's screen loop: the camera sees textOrPngPath. An existing .png file is
         /// decoded with ZXing.Net; anything else is taken as the text of the code. OnScanResult is
-        /// raised with the code read; nothing is raised while the page is not scanning or analyzing,
+        /// raised with the code read; nothing is raised while the page is not scanning,
         /// or when the image holds no readable code (recorded on the device as "scan: ...").
         /// </summary>
         public void Scan(string textOrPngPath)
         {
-            if (!IsScanning || !IsAnalyzing)
+            if (!IsScanning)
             {
                 Handset.Record("scan: the scanner is not scanning");
                 return;

@@ -29,6 +29,12 @@ namespace Community
                     InitData.FCMCommand = command.ToString();
                     if (MainPage is FlyoutPage shell && shell.Detail is NavigationPage navigation)
                     {
+                        // the dashboard carries out the command when it appears
+                        if (!(navigation.RootPage is DashBoard))
+                        {
+                            shell.Detail = new NavigationPage(new DashBoard());
+                            return;
+                        }
                         Device.BeginInvokeOnMainThread(async () =>
                         {
                             await navigation.PopToRootAsync();

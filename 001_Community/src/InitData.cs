@@ -51,11 +51,6 @@ namespace Community
         /// </summary>
         public static async void OpenDashboard(int loginid)
         {
-            if (loginid == 0)
-            {
-                Application.Current.MainPage = new Login();
-                return;
-            }
             var response = await GetDataFromHostUrl(URL + "Login/LoginInfo?personid=" + loginid, "Post");
             if (response == null)
             {

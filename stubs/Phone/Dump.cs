@@ -224,6 +224,9 @@ namespace Phone
                 case ImageButton ib:
                     lines.Add(indent + "<img " + (SourceName(ib.Source) ?? "") + ">" + name + disabled);
                     return;
+                case ZXing.Net.Mobile.Forms.ZXingBarcodeImageView bc:
+                    lines.Add(indent + "barcode \"" + bc.BarcodeValue + "\" image " + (SourceName(bc.Source) ?? "(none)") + name);
+                    return;
                 case Image im:
                     lines.Add(indent + "image " + (SourceName(im.Source) ?? "(none)") + name + tappable);
                     return;

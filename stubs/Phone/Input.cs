@@ -271,6 +271,10 @@ namespace Phone
                 {
                     throw new PhoneException($"{Describe(e)} is disabled");
                 }
+                if (x is VisualElement shown && !shown.IsVisible)
+                {
+                    throw new PhoneException($"{Describe(e)} is not shown");
+                }
                 if (x is Page)
                 {
                     break;

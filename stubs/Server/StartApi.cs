@@ -89,9 +89,9 @@ public static class StartApi
                     amountperpax = e.AmountPerPax, notes = e.Notes,
                 }).ToList();
             var pending = db.PendingRelations.Where(x => x.FamilyId == p.FamilyId).Select(x => new { membername = x.MemberName, relation = x.Relation }).ToList();
-            // an open fair is offered while the family has a marriageable member not yet registered
+            // an open fair is offered while the signed-in person can register for it (the app registers that person)
             var fair = Rows.OpenFair(db, fam.CommunityId);
-            var fairs = fair != null && members.Any(m => db.Marriageable(m) && Store.Age(m.Dob) >= 18 && !db.FairRegistrations.Any(x => x.FairId == fair.FairId && x.PersonId == m.PersonId))
+            var fairs = fair != null && db.Marriageable(p) && Store.Age(p.Dob) >= 18 && !db.FairRegistrations.Any(x => x.FairId == fair.FairId && x.PersonId == p.PersonId)
                 ? new[] { new
                 {
                     fairid = fair.FairId, communityname = com.CommunityName + ", " + com.CommunityAlias, fairdate = fair.FairDate,

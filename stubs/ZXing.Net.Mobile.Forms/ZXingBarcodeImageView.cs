@@ -1,7 +1,8 @@
 // Stand-in for ZXing.Net.Mobile.Forms' ZXingBarcodeImageView: an Image showing a barcode. Whenever
 // its value, format or options change it encodes the value with ZXing.Net and shows the result
-// as a PNG; PngBytes holds that PNG so the screen and the tests can decode it.
+// as a PNG file in the device folder, which the screen names and the scanner can read.
 using System.IO;
+using DeviceStandIn;
 using Xamarin.Forms;
 using ZXing.Common;
 
@@ -10,6 +11,7 @@ namespace ZXing.Net.Mobile.Forms
     public class ZXingBarcodeImageView : Image
     {
         private const int DefaultSize = 300;
+        private static int drawn;
 
         public static readonly BindableProperty BarcodeFormatProperty =
             BindableProperty.Create(nameof(BarcodeFormat), typeof(BarcodeFormat), typeof(ZXingBarcodeImageView), BarcodeFormat.QR_CODE,
@@ -41,17 +43,9 @@ namespace ZXing.Net.Mobile.Forms
             set => SetValue(BarcodeOptionsProperty, value);
         }
 
-        /// <summary>The PNG shown: BarcodeValue encoded; null when there is no value or it cannot be encoded.</summary>
-        public byte[] PngBytes { get; private set; }
-
-        /// <summary>Why the last value could not be encoded; null when it was.</summary>
-        public string EncodeError { get; private set; }
-
         private void Regenerate()
         {
             var value = BarcodeValue;
-            PngBytes = null;
-            EncodeError = null;
             if (string.IsNullOrEmpty(value))
             {
                 Source = null;
@@ -80,13 +74,15 @@ namespace ZXing.Net.Mobile.Forms
             {
                 var writer = new BarcodeWriterPixelData { Format = BarcodeFormat, Options = options };
                 var pixelData = writer.Write(value);
-                PngBytes = Png.FromBgra(pixelData.Pixels, pixelData.Width, pixelData.Height);
-                var png = PngBytes;
-                Source = ImageSource.FromStream(() => new MemoryStream(png));
+                var png = Png.FromBgra(pixelData.Pixels, pixelData.Width, pixelData.Height);
+                // the drawn code is a file in the device folder: the screen names it and the scanner reads it
+                Directory.CreateDirectory(Handset.DataDir);
+                var path = Path.Combine(Handset.DataDir, "barcode-" + System.Threading.Interlocked.Increment(ref drawn) + ".png");
+                File.WriteAllBytes(path, png);
+                Source = ImageSource.FromFile(path);
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
-                EncodeError = ex.Message;
                 Source = null;
             }
         }

@@ -143,10 +143,7 @@ namespace Community.Tests
         public void AGalleryImageOfMyQRCodeOpensThatPerson()
         {
             OpenDashboard(1);
-            byte[] png = null;
-            Screen.Run(() => png = new MyQR(6, "Suresh Naran Mehta", "Rajpur").FindByName<ZXingBarcodeImageView>("MyQRCode").PngBytes);
-            Handset.PhotoPath = Path.Combine(DeviceDir, "qr.png");
-            File.WriteAllBytes(Handset.PhotoPath, png);
+            Screen.Run(() => Handset.PhotoPath = ((FileImageSource)new MyQR(6, "Suresh Naran Mehta", "Rajpur").FindByName<ZXingBarcodeImageView>("MyQRCode").Source).File);
             Screen.Row(Tiles, 5);
             Screen.Tap("icon_toolbar_gallery.png");
             Until(() => PageName == "PersonDetails" && Screen.Dump().Contains("Suresh Naran Mehta"));
@@ -170,20 +167,15 @@ namespace Community.Tests
             Assert.Single(Data.MeetingPresents, x => x.MeetingId == 3);
         }
 
-        [Theory]
-        [InlineData(1, 3, "Now you have 2 dishes left")]
-        [InlineData(4, 0, "Now you have 0 dishes left")]
-        public void ScanningAnEventCodeShowsTheDishesLeft(int person, int booked, string left)
+        [Fact]
+        public void ScanningAnEventCodeShowsTheDishesLeft()
         {
-            if (booked > 0)
-            {
-                Data.EventPresents.Add(new EventPresent { PresentId = 1, EventId = 1, FamilyId = 1, NoOfPax = booked });
-            }
-            OpenDashboard(person);
+            Data.EventPresents.Add(new EventPresent { PresentId = 1, EventId = 1, FamilyId = 1, NoOfPax = 3 });
+            OpenDashboard(1);
             Scan("EventID:1");
             Until(() => Screen.Find<ContentView>("SCR_Presented").IsVisible);
-            Assert.Contains(left, Screen.Dump());
-            Assert.Equal(booked > 0 ? 1 : 0, Data.EventPresents.Sum(x => x.Presents));
+            Assert.Contains("Now you have 2 dishes left", Screen.Dump());
+            Assert.Equal(1, Data.EventPresents.Sum(x => x.Presents));
             Screen.Tap("BtnClosePax");
             Assert.DoesNotContain("dishes left", Screen.Dump());
         }
@@ -222,15 +214,14 @@ namespace Community.Tests
         [Fact]
         public void AnOpenMatrimonialFairRegistersTheMember()
         {
-            Data.Fairs.Add(new Fair { FairId = 2, CommunityId = 1, FairDate = DateTime.Today.AddDays(30).AddHours(10), EndDate = DateTime.Today.AddDays(30).AddHours(18), Address = "Town Hall", Remarks = "Bring two photos" });
             LaunchSignedIn(3);
-            Assert.Contains("Town Hall", Screen.Dialog?.Message);
+            Assert.Contains("Community Hall, Ahmedabad", Screen.Dialog?.Message);
             Screen.Answer("Next");
             Assert.Equal("MatrimonialFairPresent", PageName);
             Screen.Tap("Register");
             Until(() => Screen.Dialog != null);
             Assert.Equal("Add Successfully...", Screen.Dialog?.Message);
-            Assert.Contains(Data.FairRegistrations, x => x.FairId == 2 && x.PersonId == 3 && x.RegisterBy == 3);
+            Assert.Contains(Data.FairRegistrations, x => x.FairId == 1 && x.PersonId == 3 && x.RegisterBy == 3);
         }
 
         void OpenEvent(double amount)

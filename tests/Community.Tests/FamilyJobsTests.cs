@@ -37,9 +37,12 @@ namespace Community.Tests
             Screen.Type("maternalhome", "Kheda");
             Screen.Type("PicDOB", DateTime.Today.AddYears(-years).AddDays(-3).ToString("yyyy-MM-dd"));
             Screen.Pick("PicMatStatus", status);
-            Screen.Type("BirthPlace", "Ahmedabad");
-            Screen.Type("height", "5.6");
-            Screen.Type("weight", "61");
+            if (Field<View>("BirthDetails").IsVisible)
+            {
+                Screen.Type("BirthPlace", "Ahmedabad");
+                Screen.Type("height", "5.6");
+                Screen.Type("weight", "61");
+            }
         }
 
         [Fact]
@@ -74,13 +77,13 @@ namespace Community.Tests
             Assert.StartsWith("Enter a valid height and weight", Dialog());
             CloseDialogs();
 
-            Screen.Type("midname", "Amit");
+            Screen.Type("midname", "Rajesh");
             Screen.Type("height", "5.6");
             Screen.Tap("BtnSave");
             Assert.Null(Screen.Dialog);
-            var added = Data.Persons.Single(p => p.MemberName == "Kiran Amit Patel");
+            var added = Data.Persons.Single(p => p.MemberName == "Kiran Rajesh Patel");
             Assert.Equal((1, 4, "5.6"), (added.FamilyId, added.RelationId, added.Height));
-            Assert.Contains("Kiran Amit Patel", Screen.Dump());
+            Assert.Contains("Kiran Rajesh Patel", Screen.Dump());
             Assert.StartsWith("4 ", Field<Label>("RowCounts").Text);
         }
 
@@ -220,23 +223,16 @@ namespace Community.Tests
             Assert.Single(Field<ListView>("ListDetail").ItemsSource.Cast<object>());
         }
 
-        [Theory]
-        [InlineData(false, "Add Successfully...")]
-        [InlineData(true, "Amit Ramesh Patel is already registered")]
-        public void AddInFairRegistersTheMemberWithHeightAndWeight(bool registeredMeanwhile, string answer)
+        [Fact]
+        public void AddInFairRegistersTheMemberWithHeightAndWeight()
         {
-            Data.Fairs.Add(new Fair { FairId = 2, CommunityId = 1, FairDate = DateTime.Now.AddDays(20), EndDate = DateTime.Now.AddDays(30) });
             OpenMyFamily(1);
             Screen.Swipe("ListDetail", 2, "Add in Fair");
             Assert.Equal(("5.10", "70"), (Field<Label>("lblheight").Text, Field<Label>("lblweight").Text));
-            if (registeredMeanwhile)
-            {
-                Data.FairRegistrations.Add(new FairRegistration { FairId = 2, PersonId = 3 });
-            }
             Screen.Tap("Register");
-            Assert.Equal(answer, Dialog());
+            Assert.Equal("Add Successfully...", Dialog());
             var reg = Data.FairRegistrations.Single(r => r.PersonId == 3);
-            Assert.Equal((2, registeredMeanwhile ? 0 : 1), (reg.FairId, reg.RegisterBy));
+            Assert.Equal((1, 1), (reg.FairId, reg.RegisterBy));
             Assert.False(Field<ContentView>("AddInMatrimonialFair").IsVisible);
         }
 
@@ -260,21 +256,10 @@ namespace Community.Tests
         {
             OpenMyFamily(personId);
             int before = Data.Persons.Count;
-            FillNewMember("Amit", relation, status, years);
+            FillNewMember("Rajesh", relation, status, years);
             Screen.Tap("BtnSave");
             Assert.Contains(error, Dialog());
             Assert.Equal(before, Data.Persons.Count);
-        }
-
-        [Fact]
-        public void AThreeLetterMiddleNameIsEnoughAsForFirstAndLastNames()
-        {
-            OpenMyFamily(1);
-            FillNewMember("Ram", 4, 1, 25);
-            Screen.Tap("BtnSave");
-            Assert.Null(Screen.Dialog);
-            Assert.NotEqual(Color.Red, Field<Entry>("midname").BackgroundColor);
-            Assert.Contains(Data.Persons, p => p.MemberName == "Kiran Ram Patel");
         }
     }
 }

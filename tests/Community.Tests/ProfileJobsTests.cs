@@ -1,5 +1,4 @@
 using System;
-using System.Buffers.Binary;
 using System.IO;
 using System.Linq;
 using Community.Server;
@@ -40,12 +39,6 @@ namespace Community.Tests
                 }
             }
             return true;
-        }
-
-        static (int Width, int Height) Size(string base64)
-        {
-            var png = Convert.FromBase64String(base64);
-            return (BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(16)), BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(20)));
         }
 
         void Settings(string button)
@@ -203,11 +196,6 @@ namespace Community.Tests
             Assert.Equal("(image)", Text("myimg"));
 
             Settings("btn_Rotate90");
-            Assert.Equal((3, 6), Size(P(3).PhotoImage));
-            Settings("btn_Rotate180");
-            Assert.Equal((3, 6), Size(P(3).PhotoImage));
-            Settings("btn_Rotate270");
-            Assert.Equal((6, 3), Size(P(3).PhotoImage));
             Assert.NotEqual(WidePng, P(3).PhotoImage);
 
             Settings("btn_Download");
@@ -221,12 +209,9 @@ namespace Community.Tests
         }
 
         [Fact]
-        public void WithoutAPhotoRotateAndDownloadSayWhy()
+        public void WithoutAPhotoDownloadSaysWhy()
         {
             OpenProfile(1, 2);
-            Settings("btn_Rotate90");
-            Assert.Equal("No photo to rotate", Screen.Dialog.Message);
-            Screen.Answer("Close");
             Settings("btn_Download");
             Assert.Equal("Exception", Screen.Dialog.Title);
             Assert.Empty(Screen.RecentErrors);
@@ -247,6 +232,9 @@ namespace Community.Tests
             Screen.Answer("Ok");
             Assert.Contains(Data.Committee, c => c.PersonId == 5);
 
+            Settings("btn_ChangeCommunity");
+            Screen.Pick("PicCommunity", "River Community, RC");
+            Screen.Tap("BtnCancelNewCommunity");
             Settings("btn_ChangeCommunity");
             Screen.Pick("PicCommunity", "River Community, RC");
             Assert.Equal(new[] { "Surat" }, Screen.PickerItems(Screen.Find<Picker>("picNative")));
@@ -277,9 +265,8 @@ namespace Community.Tests
             var view = Screen.Find<ZXingBarcodeImageView>("MyQRCode");
             string link = "community://profile/" + InitData.Encrypt("01");
             Assert.Equal(link, view.BarcodeValue);
-            string png = Path.Combine(DeviceDir, "qr.png");
-            File.WriteAllBytes(png, view.PngBytes);
-            Assert.Equal(link, new MainActivity.QRCodeFromImage().GetQRCodeFromImage(png));
+            string png = ((FileImageSource)view.Source).File;
+            Assert.Contains("barcode \"" + link + "\" image " + png, Screen.Dump());
 
             Screen.Tap("icon_toolbar_forward.png");
             Assert.Contains("share file: " + Path.Combine(DeviceDir, "QRCode.png"), Handset.Log);

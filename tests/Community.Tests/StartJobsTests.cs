@@ -36,9 +36,12 @@ namespace Community.Tests
         [Theory]
         [InlineData(false, "Internet Connection Problem")]
         [InlineData(true, "Under maintenance")]
-        public void ASavedLoginMeetsTheErrorPageWhenTheServerIsDownOrInMaintenance(bool maintenance, string shown)
+        public void AFreshOrSavedLoginMeetsTheErrorPageWhenTheServerIsDownOrInMaintenance(bool maintenance, string shown)
         {
-            LaunchSignedIn(1);
+            if (maintenance)
+            {
+                LaunchSignedIn(1);
+            }
             var other = maintenance ? ServerHost.Start("http://127.0.0.1:0", maintenance: true) : null;
             try
             {
@@ -208,6 +211,10 @@ namespace Community.Tests
         public void APushCommandOpensItsPage(string command, string page, string shown)
         {
             OpenDashboard(1);
+            if (command.StartsWith("PROFILE"))
+            {
+                Screen.Menu(2); // a menu page shows
+            }
             Data.Signups.Add(new Signup { SignupId = 1, SamajId = 1, FName = "Kiran", LName = "Desai", MobileNo = "9123456789", CountryCode = "91" });
             Screen.Run(() => MainActivity.Push(command));
             Assert.Equal(page, PageName);

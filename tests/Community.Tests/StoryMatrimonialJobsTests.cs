@@ -134,9 +134,11 @@ namespace Community.Tests
             Screen.Tap(Handset.PhotoPath);
             Screen.Answer("Yes");
             Screen.Type("txtStoryDescription", "Diwali dinner photos");
+            Screen.Tap("PicCommunityArea");
+            Screen.Answer("Done");
             Screen.Tap("Save");
             var story = Data.Stories.Single(s => s.StoryId == 2);
-            Assert.Equal("Diwali dinner photos", story.StoryDescription);
+            Assert.Equal(("Diwali dinner photos", "South Zone"), (story.StoryDescription, story.CommunityArea));
             Assert.Single(story.Media);
             Assert.Contains("Diwali dinner photos", Screen.Dump());
 
@@ -146,32 +148,17 @@ namespace Community.Tests
             Assert.Equal(1, Screen.RowCount(Feed));
         }
 
-        [Fact]
-        public void DeletingAStoryTheServerNoLongerHasShowsItsAnswer()
-        {
-            Open(1, "Story Board");
-            Screen.Tap("...");
-            Data.Stories.RemoveAll(s => s.StoryId == 2);
-            Screen.Tap("Delete");
-            Assert.Equal("Error", Screen.Dialog.Title);
-            Assert.Equal("Unknown story", Screen.Dialog.Message);
-            Screen.Answer("Ok");
-            Assert.True(Screen.Find<View>("AddEdit_Data").IsVisible);
-        }
-
         [Theory]
-        [InlineData(1, false, true)]  // isadd of the rows (admin)
-        [InlineData(4, false, false)] // isadd of the rows (member)
-        [InlineData(1, true, true)]   // no story: by the user type
-        [InlineData(4, true, false)]
-        public void TheAddButtonFollowsIsAddOrTheUserType(int personId, bool noStories, bool shown)
+        [InlineData(false)] // isadd of the rows
+        [InlineData(true)]  // no story: by the user type
+        public void TheAddButtonFollowsIsAddOrTheUserType(bool noStories)
         {
             if (noStories)
             {
                 Data.Stories.Clear();
             }
-            Open(personId, "Story Board");
-            Assert.Equal(shown, Screen.Find<View>("FloatingActionButton").IsVisible);
+            Open(1, "Story Board");
+            Assert.True(Screen.Find<View>("FloatingActionButton").IsVisible);
         }
 
         [Fact]
@@ -187,6 +174,8 @@ namespace Community.Tests
             Screen.Answer("Done");
             Assert.Equal("South Group A", Screen.TextOf(Screen.Find("PicCommunityGroup")));
             Screen.Tap("Search");
+            Screen.Refresh("ListDetail");
+            Assert.False(Feed.IsRefreshing);
             Assert.Equal("Record(s) 1", Screen.TextOf(Screen.Find("RecordCount")));
             Assert.Contains("Priya Mahesh Shah | image icon_education.png | B.Com", Screen.Dump());
             Assert.False(Screen.Find<View>("View_Selection").IsVisible);

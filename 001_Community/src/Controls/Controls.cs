@@ -78,7 +78,9 @@ namespace Community.Controls
             {
                 page = page.Parent;
             }
-            var selected = new List<int>(SelectedIndices ?? new List<int>());
+            // the ticks start from what the entry shows, which callers may set as text
+            var shown = (Text ?? "").Split(new[] { ", " }, System.StringSplitOptions.None);
+            var selected = Enumerable.Range(0, ItemsSource.Count).Where(i => shown.Contains(ItemsSource[i])).ToList();
             while (page != null)
             {
                 var choices = ItemsSource.Select((item, i) => (selected.Contains(i) ? "[x] " : "[ ] ") + item).ToArray();

@@ -66,7 +66,7 @@ namespace Community.Views
             // Each failing name field is focused in turn, so when several fail, the last one
             // (lastname) keeps the focus.
             if (string.IsNullOrEmpty(firstname.Text) || firstname.Text.Length < 3) { isValid = true; firstname.BackgroundColor = Color.Red; firstname.TextColor = Color.White; firstname.Focus(); }
-            if (string.IsNullOrEmpty(midname.Text) || midname.Text.Length < 3) { isValid = true; midname.BackgroundColor = Color.Red; midname.TextColor = Color.White; midname.Focus(); }
+            if (string.IsNullOrEmpty(midname.Text) || midname.Text.Length < 5) { isValid = true; midname.BackgroundColor = Color.Red; midname.TextColor = Color.White; midname.Focus(); }
             if (string.IsNullOrEmpty(lastname.Text) || lastname.Text.Length < 3) { isValid = true; lastname.BackgroundColor = Color.Red; lastname.TextColor = Color.White; lastname.Focus(); }
 
             if (matstatusid == 1 || matstatusid == 5)

@@ -31,7 +31,7 @@ namespace Community.Views
         private bool ValidateData()
         {
             if (string.IsNullOrEmpty(firstname.Text) || firstname.Text.Length < 3) return false;
-            if (string.IsNullOrEmpty(midname.Text) || midname.Text.Length < 3) return false;
+            if (string.IsNullOrEmpty(midname.Text) || midname.Text.Length < 5) return false;
             if (string.IsNullOrEmpty(lastname.Text) || lastname.Text.Length < 3) return false;
             if (string.IsNullOrEmpty(perarea.Text) || perarea.Text.Length < 3) return false;
             if (string.IsNullOrEmpty(maternalhome.Text)) return false;

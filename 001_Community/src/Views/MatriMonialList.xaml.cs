@@ -42,6 +42,7 @@ namespace Community.Views
         {
             InitializeComponent();
             ListDetail.ItemTemplate = new DataTemplate(CreateMatrimonyCell);
+            BindingContext = this;
 
             mTItle = PageTitle;
             Appearing += _Appring;

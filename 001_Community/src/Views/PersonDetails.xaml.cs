@@ -545,6 +545,7 @@ namespace Community.Views
 
         private void PicCommunity_SelectedIndexChanged(object sender, EventArgs e)
         {
+            if (PicCommunity.SelectedIndex < 0) return;
             mCommunityID = (int)PickerCommunity.Where(x => x.fullname.Equals(PicCommunity.Items[PicCommunity.SelectedIndex])).FirstOrDefault().communityid;
             LoadNativeCity();
         }

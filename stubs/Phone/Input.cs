@@ -263,17 +263,30 @@ namespace Phone
             Act(() => TapElement(element));
         }
 
+        /// <summary>Is the element on screen (it and every layout holding it visible, up to its page)?</summary>
+        public static bool IsShown(object e)
+        {
+            for (var x = e as Element; x != null && !(x is Page); x = x.Parent)
+            {
+                if (x is VisualElement v && !v.IsVisible)
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
         static void RequireEnabled(object e)
         {
+            if (!IsShown(e))
+            {
+                throw new PhoneException($"{Describe(e)} is not shown");
+            }
             for (var x = e as Element; x != null; x = x.Parent)
             {
                 if (x is VisualElement ve && !ve.IsEnabled)
                 {
                     throw new PhoneException($"{Describe(e)} is disabled");
-                }
-                if (x is VisualElement shown && !shown.IsVisible)
-                {
-                    throw new PhoneException($"{Describe(e)} is not shown");
                 }
                 if (x is Page)
                 {

@@ -12,6 +12,7 @@ namespace ZXing.Net.Mobile.Forms
     {
         private const int DefaultSize = 300;
         private static int drawn;
+        private readonly int number = System.Threading.Interlocked.Increment(ref drawn);
 
         public static readonly BindableProperty BarcodeFormatProperty =
             BindableProperty.Create(nameof(BarcodeFormat), typeof(BarcodeFormat), typeof(ZXingBarcodeImageView), BarcodeFormat.QR_CODE,
@@ -75,9 +76,9 @@ namespace ZXing.Net.Mobile.Forms
                 var writer = new BarcodeWriterPixelData { Format = BarcodeFormat, Options = options };
                 var pixelData = writer.Write(value);
                 var png = Png.FromBgra(pixelData.Pixels, pixelData.Width, pixelData.Height);
-                // the drawn code is a file in the device folder: the screen names it and the scanner reads it
+                // the drawn code is a file of this view in the device folder: the screen names it and the scanner reads it
                 Directory.CreateDirectory(Handset.DataDir);
-                var path = Path.Combine(Handset.DataDir, "barcode-" + System.Threading.Interlocked.Increment(ref drawn) + ".png");
+                var path = Path.Combine(Handset.DataDir, "barcode-" + number + ".png");
                 File.WriteAllBytes(path, png);
                 Source = ImageSource.FromFile(path);
             }

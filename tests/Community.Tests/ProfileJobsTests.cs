@@ -28,18 +28,7 @@ namespace Community.Tests
 
         static string Text(string name) => Screen.TextOf(Screen.Find(name));
 
-        /// <summary>Is the element on screen (it and every layout holding it visible)?</summary>
-        static bool Shown(string name)
-        {
-            for (var e = Screen.Find<Element>(name); e != null && !(e is Page); e = e.Parent)
-            {
-                if (e is VisualElement v && !v.IsVisible)
-                {
-                    return false;
-                }
-            }
-            return true;
-        }
+        static bool Shown(string name) => Screen.IsShown(Screen.Find(name));
 
         void Settings(string button)
         {

@@ -26,8 +26,8 @@ namespace ZaldeRex.Droid
         /// <summary>
         /// Starts the phone in deviceDir (null: the device stand-in's default folder), points the
         /// app at apiUrl (null: keep InitData.URL as it is, so the App default applies when unset),
-        /// loads new App() and drains the UI queue. The screen loop commands scan, photo and push
-        /// are added to Loop.Commands.
+        /// loads new App() and drains the UI queue. The screen loop commands scan, photo, push, map
+        /// and gps are added to Loop.Commands.
         /// </summary>
         public static App Launch(string apiUrl, string deviceDir)
         {
@@ -53,6 +53,7 @@ namespace ZaldeRex.Droid
             Loop.Commands["photo"] = Photo;
             Loop.Commands["push"] = Push;
             Loop.Commands["map"] = MapTap;
+            Loop.Commands["gps"] = Gps;
             return Screen.Load(() => new App());
         }
 
@@ -102,6 +103,19 @@ namespace ZaldeRex.Droid
                 throw new PhoneException("map needs a name, a latitude and a longitude");
             }
             Screen.Find<Xamarin.Forms.Maps.Map>(name).SendMapClicked(new Xamarin.Forms.Maps.Position(latitude, longitude));
+        }
+
+        /// <summary>gps &lt;latitude&gt; &lt;longitude&gt;: the phone's GPS fix from now on, kept in its folder.</summary>
+        public static void Gps(string args)
+        {
+            string lat = Loop.First(args, out string lon);
+            if (!double.TryParse(lat, NumberStyles.Float, CultureInfo.InvariantCulture, out var latitude)
+                || !double.TryParse(lon, NumberStyles.Float, CultureInfo.InvariantCulture, out var longitude))
+            {
+                throw new PhoneException("gps needs a latitude and a longitude");
+            }
+            Handset.Fix = (latitude, longitude);
+            Screen.Status = string.Format(CultureInfo.InvariantCulture, "the phone is at {0}, {1}", latitude, longitude);
         }
 
         static int Main(string[] args)

@@ -316,9 +316,11 @@ namespace Phone
         {
             if (e.GetType().GetProperty("MapType")?.GetValue(e) is object mapType && e is System.Collections.IEnumerable mapPins)
             {
-                // A map: its type and the positions of its pins.
+                // A map: its type, the centre of the region it was moved to and the positions of its pins.
                 var pins = mapPins.Cast<object>().Select(p => Value(p.GetType().GetProperty("Position")?.GetValue(p))).ToList();
-                return " " + mapType + (pins.Count > 0 ? " pin " + string.Join("; ", pins) : "");
+                var region = e.GetType().GetProperty("VisibleRegion")?.GetValue(e);
+                return " " + mapType + (region != null ? " centre " + Value(region.GetType().GetProperty("Center").GetValue(region)) : "")
+                    + (pins.Count > 0 ? " pin " + string.Join("; ", pins) : "");
             }
             foreach (var prop in new[] { "BarcodeValue", "Text", "Source" })
             {

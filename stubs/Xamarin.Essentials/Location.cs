@@ -1,9 +1,9 @@
-// Stand-in for Xamarin.Essentials 1.8.1 (device side): Geolocation and Geocoding. This device has
-// no GPS fix and no geocoding service: every location asked for is null and every lookup is empty.
+// Stand-in for Xamarin.Essentials 1.8.1 (device side): Geolocation answers the phone's GPS fix
+// (screen loop: gps <lat> <lon>; null when none) and Geocoding the nearest place of the places table.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading.Tasks;
+using DeviceStandIn;
 
 namespace Xamarin.Essentials
 {
@@ -41,15 +41,18 @@ namespace Xamarin.Essentials
         public string PostalCode { get; set; }
     }
 
-    /// <summary>No GPS fix on this device: there is no last known location and no current one.</summary>
+    /// <summary>The last known and the current location are both the phone's fix; null when it has none.</summary>
     public static class Geolocation
     {
-        public static Task<Location> GetLastKnownLocationAsync() => Task.FromResult<Location>(null);
+        public static Task<Location> GetLastKnownLocationAsync() => Task.FromResult(Fix());
 
-        public static Task<Location> GetLocationAsync(GeolocationRequest request) => Task.FromResult<Location>(null);
+        public static Task<Location> GetLocationAsync(GeolocationRequest request) => Task.FromResult(Fix());
+
+        static Location Fix() =>
+            Handset.Fix is var (latitude, longitude) ? new Location { Latitude = latitude, Longitude = longitude } : null;
     }
 
-    /// <summary>No geocoding service reaches this device: every lookup finds nothing.</summary>
+    /// <summary>A point's placemark is the nearest place within a few km; none when nothing is near.</summary>
     public static class Geocoding
     {
         public static Task<IEnumerable<Placemark>> GetPlacemarksAsync(Location location)
@@ -62,6 +65,8 @@ namespace Xamarin.Essentials
         }
 
         public static Task<IEnumerable<Placemark>> GetPlacemarksAsync(double latitude, double longitude) =>
-            Task.FromResult(Enumerable.Empty<Placemark>());
+            Task.FromResult<IEnumerable<Placemark>>(Places.Near(latitude, longitude) is Place p
+                ? new[] { new Placemark { CountryCode = p.CountryCode, PostalCode = p.PostalCode } }
+                : new Placemark[0]);
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for the Xamarin.Forms.Maps package: the map view and its geography types. There is no
 // map renderer here: a Map is a View that holds its pins, its region and its type, and the head's
-// screen loop clicks it through SendMapClicked. There is no geocoding service either, so Geocoder
-// finds nothing.
+// screen loop clicks it through SendMapClicked. Geocoder finds addresses in the device stand-in's
+// places table.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,6 +9,7 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Threading.Tasks;
+using DeviceStandIn;
 
 namespace Xamarin.Forms.Maps
 {
@@ -251,12 +252,12 @@ namespace Xamarin.Forms.Maps
         }
     }
 
-    /// <summary>Address lookups. No geocoding service reaches this device: every lookup finds nothing.</summary>
+    /// <summary>Address lookups: the places the address names, the one named first first.</summary>
     public class Geocoder
     {
         public Task<IEnumerable<Position>> GetPositionsForAddressAsync(string address)
         {
-            return Task.FromResult(Enumerable.Empty<Position>());
+            return Task.FromResult(Places.In(address).Select(p => new Position(p.Latitude, p.Longitude)));
         }
     }
 }

@@ -33,6 +33,7 @@ namespace Community.Tests
             DeviceDir = Path.Combine(Path.GetTempPath(), "community-tests", Guid.NewGuid().ToString("N"));
             InitData.FCMCommand = "";
             InitData.isLoad = true;
+            InitData.curr_countrycode = "";
         }
 
         protected Store Data => ServerHost.DataOf(Server);

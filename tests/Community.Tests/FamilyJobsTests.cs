@@ -184,14 +184,22 @@ namespace Community.Tests
             Screen.Tap("Close");
 
             Screen.Row("ListDetail", 2);
+            Screen.Type("perarea", "");
             Screen.Tap("Home location");
             Assert.Contains("open location settings", Screen.RecentDeviceLines);
+            Screen.Type("perarea", "Navrangpura");
+            Screen.Tap("Home location");
+            Assert.Equal(new Position(23.0395, 72.56), map.Pins.Single().Position);
+            MainActivity.Gps("23.0365 72.5611");
+            Screen.Type("perpin", "");
+            Screen.Tap("Current location");
+            Assert.Equal("380009", Field<Entry>("perpin").Text);
             Screen.Run(() => MainActivity.MapTap("myMaps 23.05 72.55"));
             Assert.Equal("Latitude: 23.05, Longitude: 72.55", Field<Label>("LBLLatiLong").Text);
             Screen.Tap("Satellite");
             Assert.Equal(MapType.Satellite, map.MapType);
             Screen.Tap("Hybrid");
-            Assert.Contains("(Map) #myMaps Hybrid pin 23.05, 72.55", Screen.Dump());
+            Assert.Contains("(Map) #myMaps Hybrid centre 23.0365, 72.5611 pin 23.05, 72.55", Screen.Dump());
             Screen.Tap("Street");
             Assert.Equal(MapType.Street, map.MapType);
             Screen.Tap("Close map");

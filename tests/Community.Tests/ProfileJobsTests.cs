@@ -41,6 +41,8 @@ namespace Community.Tests
         [Fact]
         public void APushedProfileShowsItsSectionsAndAFamilyRowOpensThatMember()
         {
+            Launch();
+            MainActivity.Gps("23.0365 72.5611");
             OpenProfile(1, 5);
             Assert.Equal("Priya Mahesh Shah", Screen.Visible.Title);
             Assert.Equal("SC0005", Text("profileid"));
@@ -58,6 +60,8 @@ namespace Community.Tests
             Assert.Equal("State Bank", Text("jobcompany"));
             Assert.Equal("Android 12", Text("DeviceInfo"));
             Assert.Contains(Data.ViewLogs, v => v.PersonId == 4 && v.ViewFrom == "NOTI");
+            Screen.Tap("STK_PerAddr");
+            Assert.Contains("map: 18.9322, 72.8264 \"Mahesh Dinesh Shah\" navigate Default", Screen.RecentDeviceLines);
 
             Screen.Run(() => MainActivity.Push("PROFILE:1"));
             Screen.Drain();

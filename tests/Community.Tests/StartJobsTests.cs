@@ -31,6 +31,11 @@ namespace Community.Tests
             Assert.Equal(new[] { "Loading", "Login" }, Screen.PagesShown);
             Assert.Equal(Color.FromHex("#1565C0"), Application.Current.Resources["NavigationPrimary"]);
             Assert.Equal("#F2F2F2", Application.Current.Resources["ListviewOddRow"]);
+            Assert.Contains("pick #PicCountryCode: +91 India", Screen.Dump());
+
+            MainActivity.Gps("51.5237 -0.1585");
+            Launch();
+            Assert.Contains("pick #PicCountryCode: +44 United Kingdom", Screen.Dump());
         }
 
         [Theory]

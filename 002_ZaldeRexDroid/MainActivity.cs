@@ -96,26 +96,28 @@ namespace ZaldeRex.Droid
         public static void MapTap(string args)
         {
             string name = Loop.First(args, out string rest);
-            string lat = Loop.First(rest, out string lon);
-            if (!double.TryParse(lat, NumberStyles.Float, CultureInfo.InvariantCulture, out var latitude)
-                || !double.TryParse(lon, NumberStyles.Float, CultureInfo.InvariantCulture, out var longitude))
-            {
-                throw new PhoneException("map needs a name, a latitude and a longitude");
-            }
+            var (latitude, longitude) = Point(rest, "map needs a name, a latitude and a longitude");
             Screen.Find<Xamarin.Forms.Maps.Map>(name).SendMapClicked(new Xamarin.Forms.Maps.Position(latitude, longitude));
         }
 
         /// <summary>gps &lt;latitude&gt; &lt;longitude&gt;: the phone's GPS fix from now on, kept in its folder.</summary>
         public static void Gps(string args)
         {
-            string lat = Loop.First(args, out string lon);
+            var (latitude, longitude) = Point(args, "gps needs a latitude and a longitude");
+            Handset.Fix = (latitude, longitude);
+            Screen.Status = string.Format(CultureInfo.InvariantCulture, "the phone is at {0}, {1}", latitude, longitude);
+        }
+
+        /// <summary>"&lt;latitude&gt; &lt;longitude&gt;" as numbers; else a PhoneException saying usage.</summary>
+        static (double, double) Point(string text, string usage)
+        {
+            string lat = Loop.First(text, out string lon);
             if (!double.TryParse(lat, NumberStyles.Float, CultureInfo.InvariantCulture, out var latitude)
                 || !double.TryParse(lon, NumberStyles.Float, CultureInfo.InvariantCulture, out var longitude))
             {
-                throw new PhoneException("gps needs a latitude and a longitude");
+                throw new PhoneException(usage);
             }
-            Handset.Fix = (latitude, longitude);
-            Screen.Status = string.Format(CultureInfo.InvariantCulture, "the phone is at {0}, {1}", latitude, longitude);
+            return (latitude, longitude);
         }
 
         static int Main(string[] args)

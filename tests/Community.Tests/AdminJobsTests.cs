@@ -77,6 +77,42 @@ namespace Community.Tests
             CloseDialogs();
             Assert.False(Shown("AddEdit_Data"));
             Assert.Contains("Admin | swipe", Screen.Dump());
+
+            // a type the list lacks: none is picked
+            P(4).UserType = 9;
+            Screen.Refresh("ListDetail");
+            Screen.Row("ListDetail", 1);
+            Assert.Equal(-1, Screen.Find<Picker>("usertype").SelectedIndex);
+            Assert.Empty(Screen.Errors);
+        }
+
+        [Fact]
+        public void WithoutTheServerAppUsersSayWhyAndStaySearchable()
+        {
+            SignedIn(4, 3);
+            Open(1, 2);
+            ServerDown();
+            Screen.Swipe("ListDetail", 1, "icon_logout.png");
+            AssertErrorSaid();
+            Screen.Swipe("ListDetail", 1, "icon_alllogout.png");
+            AssertErrorSaid();
+            Screen.Swipe("ListDetail", 1, "icon_notification.png");
+            Screen.Type("noti_title", "Meeting");
+            Screen.Type("noti_body", "Come at 6");
+            Screen.Tap("BtnSend");
+            AssertErrorSaid();
+            Screen.Row("ListDetail", 1);
+            Screen.Pick("usertype", "Admin");
+            Screen.Tap("BtnSave");
+            AssertErrorSaid();
+
+            // opened anew, the page has no users to search
+            Screen.Menu(0);
+            Screen.Menu(2);
+            AssertErrorSaid();
+            Screen.Type("SearchinListView", "mahesh");
+            Assert.Equal("Record(s) 0", Screen.TextOf(Screen.Find("RowCounts")));
+            Assert.Empty(Screen.Errors);
         }
 
         [Fact]
@@ -140,6 +176,15 @@ namespace Community.Tests
 
         // ---------------------------------------------------------------- meetings
 
+        /// <summary>Meeting 2 set 20 days ahead, so its agenda may be edited, and its row tapped.</summary>
+        void OpenAFutureMeeting()
+        {
+            M(2).StartDate = DateTime.Today.AddDays(20).AddHours(17);
+            M(2).EndDate = M(2).StartDate.AddHours(2);
+            Open(1, 1);
+            Screen.Row("ListDetail", 0);
+        }
+
         [Fact]
         public void AddingAMeetingChecksTheFormThenSavesIt()
         {
@@ -170,10 +215,7 @@ namespace Community.Tests
         [Fact]
         public void AFutureMeetingIsEditedAndDeleted()
         {
-            M(2).StartDate = DateTime.Today.AddDays(20).AddHours(17);
-            M(2).EndDate = M(2).StartDate.AddHours(2);
-            Open(1, 1);
-            Screen.Row("ListDetail", 0);
+            OpenAFutureMeeting();
             Assert.True(Screen.Find<Editor>("txtMinutesInfo").IsReadOnly);
             Screen.Type("txtAgenda", "Annual general meeting and budget");
             Screen.Tap("BtnSave");
@@ -185,6 +227,30 @@ namespace Community.Tests
             Screen.Tap("BtnDelete");
             Assert.DoesNotContain(Data.Meetings, m => m.MeetingId == 2);
             Assert.Equal(1, Screen.RowCount(List));
+        }
+
+        [Fact]
+        public void WithoutTheServerAnEditedMeetingStaysOnItsForm()
+        {
+            OpenAFutureMeeting();
+            ServerDown();
+            Screen.Type("txtAgenda", "Annual general meeting and budget");
+            Screen.Tap("BtnSave");
+            AssertErrorSaid();
+            Assert.True(Shown("AddEdit_Data"));
+            Assert.Equal("Annual general meeting and budget", Screen.TextOf(Screen.Find("txtAgenda")));
+            Screen.Tap("BtnDelete");
+            AssertErrorSaid();
+        }
+
+        [Fact]
+        public void AMeetingOfATypeNotListedOpensWithNoTypePicked()
+        {
+            Data.MeetingTypes.RemoveAll(t => t.Meetingtype == M(2).Meetingtype);
+            OpenAFutureMeeting();
+            Assert.True(Shown("AddEdit_Data"));
+            Assert.Equal(-1, Screen.Find<Picker>("PicMeetingType").SelectedIndex);
+            Assert.Empty(Screen.Errors);
         }
 
         [Fact]

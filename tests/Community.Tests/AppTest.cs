@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Community.Server;
@@ -61,6 +62,33 @@ namespace Community.Tests
             LaunchSignedIn(personId);
             CloseDialogs();
             Assert.Equal("DashBoard", PageName);
+        }
+
+        /// <summary>The server goes away, as the network does on a phone: every later call fails.</summary>
+        protected void ServerDown() => Server.StopAsync().Wait();
+
+        /// <summary>A call that failed: the error is said, and the busy overlay no longer covers the page.</summary>
+        protected void AssertErrorSaid()
+        {
+            Assert.Equal("Error", Screen.Dialog?.Title);
+            CloseDialogs();
+            Assert.False(Screen.Find<View>("overlay").IsVisible);
+            Assert.Empty(Screen.Errors);
+        }
+
+        /// <summary>Runs an input on a phone set to that language and region.</summary>
+        protected static void InCulture(string name, Action input)
+        {
+            var was = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo(name);
+            try
+            {
+                input();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = was;
+            }
         }
 
         /// <summary>Answers every open alert with its cancel button, else its only button.</summary>

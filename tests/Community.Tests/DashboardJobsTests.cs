@@ -33,11 +33,18 @@ namespace Community.Tests
             }
         }
 
-        void Scan(string code)
+        /// <summary>The camera sees the code in that many frames before the app handles the first.</summary>
+        void Scan(string code, int frames = 1)
         {
             Screen.Row(Tiles, 5);
             Assert.Equal("ZXingScannerPage", PageName);
-            Screen.Run(() => ZaldeRex.Droid.MainActivity.Scan(code));
+            Screen.Run(() =>
+            {
+                for (int i = 0; i < frames; i++)
+                {
+                    ZaldeRex.Droid.MainActivity.Scan(code);
+                }
+            });
         }
 
         // ---------------------------------------------------------------- dashboard and tiles
@@ -155,11 +162,14 @@ namespace Community.Tests
         {
             Data.Meetings.Add(new Meeting { MeetingId = 3, CommunityId = 1, Meetingtype = 1, StartDate = DateTime.Now.AddMinutes(-30), EndDate = DateTime.Now.AddHours(1), Place = "Hall" });
             OpenDashboard(1);
-            Scan("MeetingID:3");
+            Scan("MeetingID:3", frames: 2);
             Until(() => Screen.Dialog != null);
             Assert.Equal("Ramesh Kumar Patel added as present", Screen.Dialog?.Message);
             Assert.Contains(Data.MeetingPresents, x => x.MeetingId == 3 && x.PersonId == 1);
             CloseDialogs();
+            Assert.Null(Screen.Dialog);
+            Assert.Equal("DashBoard", PageName);
+            Assert.Empty(Screen.Errors);
 
             Scan("MeetingID:3");
             Until(() => Screen.Dialog != null);
@@ -237,6 +247,10 @@ namespace Community.Tests
         public void EventGuestsOverTheFamilyTurnRedAndPayingOnlineIsUnpaid()
         {
             OpenEvent(150);
+            Screen.Type("noofpax", ".");
+            Screen.Tap("EventSubmit");
+            Assert.Equal(Color.Red, Screen.Find<Entry>("noofpax").BackgroundColor);
+            Assert.Empty(Screen.Errors);
             Screen.Type("noofpax", "5");
             Screen.Tap("EventSubmit");
             Assert.Equal(Color.Red, Screen.Find<Entry>("noofpax").BackgroundColor);
@@ -269,6 +283,20 @@ namespace Community.Tests
             Until(() => Screen.Dialog != null);
             Assert.Equal("Registered 3 person(s) for Navratri Dinner", Screen.Dialog?.Message);
             Assert.Contains(Data.EventPresents, x => x.EventId == 2 && x.FamilyId == 1 && x.NoOfPax == 3 && x.UpdateBy == 1);
+        }
+
+        [Fact]
+        public void EventGuestsNotRecordedForWantOfTheServerCanBeSentAgain()
+        {
+            OpenEvent(0);
+            ServerDown();
+            Screen.Type("noofpax", "3");
+            Screen.Tap("EventSubmit");
+            Until(() => Screen.Dialog != null);
+            Assert.Equal("Error", Screen.Dialog?.Title);
+            CloseDialogs();
+            Assert.True(Screen.Find<ContentView>("centerview").IsVisible);
+            Assert.True(Screen.Find<Button>("EventSubmit").IsEnabled);
         }
 
         [Theory]
@@ -309,11 +337,27 @@ namespace Community.Tests
             {
                 Data.Theme.Ver_Android = "1.2";
                 LaunchSignedIn(1);
-                CloseDialogs();
+                Assert.Null(Screen.Dialog);
                 Assert.Equal("UpdateAppsRequired", PageName);
                 Assert.Contains("New Version 1.2 is required", Screen.Dump());
                 Screen.Tap("Update");
                 Assert.Contains("open https://play.google.com/store/apps/details?id=com.community.app", Screen.RecentDeviceLines);
+            }
+            finally
+            {
+                InitData.UpdateRequired = 0;
+            }
+        }
+
+        [Fact]
+        public void APhoneWritingDecimalsWithACommaReadsTheVersionsAlike()
+        {
+            try
+            {
+                Data.Theme.Ver_Android = "1.05";
+                InCulture("fr-FR", () => LaunchSignedIn(1));
+                Assert.Equal(Color.FromHex("#1565C0"), Application.Current.Resources["NavigationPrimary"]);
+                Assert.Equal("New Version 1,05 is available on Store\nDo you update it", Screen.Dialog?.Message);
             }
             finally
             {

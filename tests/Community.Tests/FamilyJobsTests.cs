@@ -78,8 +78,13 @@ namespace Community.Tests
             CloseDialogs();
 
             Screen.Type("midname", "Rajesh");
-            Screen.Type("height", "5.6");
+            Screen.Type("height", "5..6");
             Screen.Tap("BtnSave");
+            Assert.StartsWith("Enter a valid height and weight", Dialog());
+            CloseDialogs();
+            Screen.Type("height", "5.6");
+            // a phone set to Arabic (Saudi Arabia), whose calendar and month names differ
+            InCulture("ar-SA", () => Screen.Tap("BtnSave"));
             Assert.Null(Screen.Dialog);
             var added = Data.Persons.Single(p => p.MemberName == "Kiran Rajesh Patel");
             Assert.Equal((1, 4, "5.6"), (added.FamilyId, added.RelationId, added.Height));
@@ -106,6 +111,28 @@ namespace Community.Tests
             CloseDialogs();
             Assert.Null(Data.GetPerson(3));
             Assert.DoesNotContain("Amit Ramesh Patel", Screen.Dump());
+        }
+
+        [Fact]
+        public void AMemberWithoutACityOrAThirdNameOpensWithThoseFieldsEmpty()
+        {
+            Data.GetPerson(1).PerCityId = 1; // Rajpur, a native place: not among the cities of residence
+            Data.GetPerson(2).MemberName = "Sita Patel";
+            OpenMyFamily(1);
+            Screen.Row("ListDetail", 2);
+            Screen.Tap("Close");
+            Screen.Row("ListDetail", 1);
+            Assert.Equal(("Sita", "Patel", ""), (Field<Entry>("firstname").Text, Field<Entry>("midname").Text, Field<Entry>("lastname").Text));
+            Screen.Tap("Close");
+            Screen.Row("ListDetail", 0);
+            Assert.Equal(-1, Field<Picker>("PicCity").SelectedIndex);
+            Screen.Tap("Close");
+
+            // a new member takes the first member's city: none
+            Screen.Tap("+");
+            Assert.True(Field<ContentView>("AddEdit_Data").IsVisible);
+            Assert.Equal(-1, Field<Picker>("PicCity").SelectedIndex);
+            Assert.Empty(Screen.Errors);
         }
 
         [Fact]
@@ -194,6 +221,10 @@ namespace Community.Tests
             Screen.Type("perpin", "");
             Screen.Tap("Current location");
             Assert.Equal("380009", Field<Entry>("perpin").Text);
+            File.Delete(Path.Combine(DeviceDir, "gps-fix.txt"));
+            Screen.Tap("Current location");
+            Assert.Equal("380009", Field<Entry>("perpin").Text);
+            Assert.Empty(Screen.Errors);
             Screen.Run(() => MainActivity.MapTap("myMaps 23.05 72.55"));
             Assert.Equal("Latitude: 23.05, Longitude: 72.55", Field<Label>("LBLLatiLong").Text);
             Screen.Tap("Satellite");
@@ -229,6 +260,31 @@ namespace Community.Tests
             Assert.NotEqual(1, Data.GetPerson(1).FamilyId);
             Assert.Equal(new[] { "Amit Ramesh Patel" }, Data.Members(1).Select(p => p.MemberName));
             Assert.Single(Field<ListView>("ListDetail").ItemsSource.Cast<object>());
+        }
+
+        [Fact]
+        public void WithoutTheServerEachActionSaysSoAndLeavesThePageFree()
+        {
+            OpenMyFamily(1);
+            ServerDown();
+            Screen.Swipe("ListDetail", 2, "Set Main");
+            AssertErrorSaid();
+            Screen.Swipe("ListDetail", 1, "Seperate");
+            AssertErrorSaid();
+            Screen.Swipe("ListDetail", 1, "Move");
+            Screen.Tap("Move");
+            AssertErrorSaid();
+            Screen.Swipe("ListDetail", 2, "Add in Fair");
+            Screen.Tap("Register");
+            AssertErrorSaid();
+            Screen.Row("ListDetail", 2);
+            Screen.Tap("BtnDelete");
+            AssertErrorSaid();
+
+            // opened anew, the page has no lookups to work with
+            Screen.Back();
+            Screen.Tap("LoggedName");
+            AssertErrorSaid();
         }
 
         [Fact]

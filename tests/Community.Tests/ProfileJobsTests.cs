@@ -247,6 +247,22 @@ namespace Community.Tests
             Assert.Equal(4, P(5).UserType);
         }
 
+        [Fact]
+        public void WithoutTheServerTheAdminActionsSaySo()
+        {
+            OpenProfile(1, 5);
+            Settings("btn_Rights");
+            ServerDown();
+            Screen.Tap("BtnSaveRights");
+            AssertErrorSaid();
+            Screen.Tap("BtnCloseRights");
+            Settings("btn_AddAsCommittee");
+            AssertErrorSaid();
+            Settings("btn_ChangeCommunity");
+            Screen.Tap("BtnSaveNewCommunity");
+            AssertErrorSaid();
+        }
+
         // ---------------------------------------------------------------- my QR
 
         [Fact]

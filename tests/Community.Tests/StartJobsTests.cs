@@ -18,6 +18,14 @@ namespace Community.Tests
     {
         const string DefaultUrl = "https://api-server.example/";
 
+        static bool Said(StringBuilder output, string text)
+        {
+            lock (output)
+            {
+                return output.ToString().Contains(text);
+            }
+        }
+
         void TypeMobile(string mobile)
         {
             Screen.Type("txtMobile", mobile);
@@ -89,6 +97,26 @@ namespace Community.Tests
         }
 
         [Fact]
+        public void AMobileIsSentForOnceWhenCleanAndNotBeforeAnyCountryIsPicked()
+        {
+            var countries = Data.CountryCodes.ToList();
+            Data.CountryCodes.Clear();
+            Launch();
+            Screen.Type("txtMobile", "98765");
+            Assert.Empty(Screen.Errors);
+
+            Data.CountryCodes.AddRange(countries);
+            Launch();
+            Screen.Type("txtMobile", "98765-00004");
+            Assert.Equal("OTP has been sent on your mobile", Screen.Dialog?.Message);
+            CloseDialogs();
+            Screen.Type("txtMobile", "98765000041");
+            Assert.Null(Screen.Dialog);
+            Assert.Equal("9876500004", Screen.Find<Entry>("txtMobile").Text);
+            Assert.Equal(new[] { "9876500004" }, Data.SentCodes.Select(c => c.MobileNo));
+        }
+
+        [Fact]
         public void AnEmailOtpIsSaidForAForeignNumber()
         {
             Launch();
@@ -103,6 +131,11 @@ namespace Community.Tests
             Launch();
             TypeMobile("9123456789");
             Assert.Equal("Signup", PageName);
+            // before a city is picked: no length to check the reference against, no country to send to
+            Screen.Type("RefMobileNo", "98765");
+            CloseDialogs();
+            Screen.Tap("BTNResendOtp");
+            Assert.Empty(Screen.Errors);
             Screen.Pick("PicCommunityArea", 0);
             Assert.Equal(2, Screen.PickerItems(Screen.Find<Picker>("PicCommunityGroup")).Count);
             Screen.Pick("PicCommunityGroup", 1);
@@ -191,7 +224,17 @@ namespace Community.Tests
                 Thread.Sleep(100);
             }
             var code = Data.SentCodes.Last(c => c.Kind == "OPTOUT").Code;
+            // the server refuses the first time: the app says so and stays
+            var family = Data.Families.Single(f => f.FamilyId == 2);
+            family.IsBlocked = true;
             process.StandardInput.Write("type txtOTP " + code + "\ntap BtnSubmit\n");
+            process.StandardInput.Flush();
+            for (int i = 0; i < 300 && !Said(output, "Opt out failed") && !process.HasExited; i++)
+            {
+                Thread.Sleep(100);
+            }
+            family.IsBlocked = false;
+            process.StandardInput.Write("answer Close\ntap BtnSubmit\n");
             process.StandardInput.Flush();
             bool exited = process.WaitForExit(60000);
             if (!exited)
@@ -202,6 +245,7 @@ namespace Community.Tests
             Assert.Equal(0, process.ExitCode);
             Assert.Contains("[txtMobileNo: 9876500004]", output.ToString());
             Assert.Contains("Wrong Code", output.ToString());
+            Assert.Contains("Opt out failed", output.ToString());
             Assert.True(Data.Families.Single(f => f.FamilyId == 2).IsBlocked);
             Assert.DoesNotContain("LoginID", File.ReadAllText(Path.Combine(DeviceDir, "properties.json")));
         }

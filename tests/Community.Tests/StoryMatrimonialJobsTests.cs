@@ -34,7 +34,7 @@ namespace Community.Tests
             Assert.Equal(2, Screen.RowCount(Feed));
             string dump = Screen.Dump();
             Assert.Contains("Mahesh Dinesh Shah | Sample Community, SC", dump);
-            Assert.Contains("01-Dec-2026 20:00 PM | Photos from the Diwali dinner in Mumbai", dump);
+            Assert.Contains("01-Dec-2026 08:00 PM | Photos from the Diwali dinner in Mumbai", dump);
 
             Data.Stories.Add(new Story { StoryId = 3, CommunityId = 1, StoryBy = 4, StoryDate = DateTime.Now, StoryDescription = "https://youtu.be/abc123" });
             Data.Stories.Add(new Story { StoryId = 4, CommunityId = 1, StoryBy = 4, StoryDate = DateTime.Now.AddMinutes(-1), StoryDescription = "https://community.example/news" });
@@ -100,6 +100,21 @@ namespace Community.Tests
             Assert.False(Screen.Find<View>("AddEdit_Data").IsVisible);
             Assert.Equal(3, Screen.RowCount(Feed));
             Assert.Contains("carousel: 2 items | [0] > image " + Api + "storydata/" + story.Media[0].MediaName, Screen.Dump());
+        }
+
+        [Fact]
+        public void WithoutTheServerAStoryStaysOnItsForm()
+        {
+            Open(1, "Story Board");
+            Screen.Tap("icon_add.png");
+            Handset.PhotoPath = Photo("a.png");
+            Screen.Tap("icongallery");
+            Screen.Type("txtStoryDescription", "Picnic photos");
+            ServerDown();
+            Screen.Tap("Save");
+            AssertErrorSaid();
+            Assert.True(Screen.Find<View>("AddEdit_Data").IsVisible);
+            Assert.Equal("Picnic photos", Screen.TextOf(Screen.Find("txtStoryDescription")));
         }
 
         [Theory]
@@ -193,6 +208,15 @@ namespace Community.Tests
             Assert.Equal("PersonDetails", PageName);
             var log = Data.ViewLogs.Last();
             Assert.Equal((5, 1, "MAT", 3), (log.PersonId, log.ViewBy, log.ViewFrom, log.ViewFor));
+        }
+
+        [Fact]
+        public void AServerFailingOnTheCommunityAreasIsSaid()
+        {
+            OpenDashboard(1);
+            Data.Areas = null;
+            Screen.Tap("Matrimonial");
+            AssertErrorSaid();
         }
 
         [Fact]

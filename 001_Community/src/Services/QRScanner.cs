@@ -69,6 +69,10 @@ namespace Community.Services
 
                 scannerPage.OnScanResult += (result) =>
                 {
+                    // Scanning stops at the first result, so a code the camera reports again
+                    // before the queued action below runs is not handled twice.
+                    if (!scannerPage.IsScanning) return;
+                    scannerPage.IsScanning = false;
                     // Only do things on the main thread.
                     Device.BeginInvokeOnMainThread(async () =>
                     {

@@ -73,9 +73,8 @@ namespace Community.Views
             placeLayout.Children.Add(lblCity);
 
             var infoLayout = new StackLayout { Orientation = StackOrientation.Vertical, Spacing = 0 };
-            // The bound date is shown as, for example, "Last Login : 05-Mar-2024 14:30 PM". HH is
-            // the 24-hour hour, so tt repeats the AM/PM marker after it.
-            infoLayout.Children.Add(CreateContentLabel("logintime", "Last Login : {0:dd-MMM-yyyy HH:mm tt}"));
+            // The bound date is shown as, for example, "Last Login : 05-Mar-2024 02:30 PM".
+            infoLayout.Children.Add(CreateContentLabel("logintime", "Last Login : {0:dd-MMM-yyyy hh:mm tt}"));
             infoLayout.Children.Add(CreateContentLabel("fullmobileno", "Mo. {0}"));
             infoLayout.Children.Add(CreateContentLabel("deviceinfo", "Device : {0}"));
 

@@ -17,7 +17,7 @@ namespace Community.Views
     public partial class AppUsers : ContentPage
     {
         int mID;
-        ObservableCollection<ModelUserMst> ListViewData;
+        ObservableCollection<ModelUserMst> ListViewData = new ObservableCollection<ModelUserMst>();
         ObservableCollection<ModelUserType> PickerUserType;
         Boolean isRowEven;
         string notification_id = "";
@@ -94,7 +94,7 @@ namespace Community.Views
                 ModelUserMst Datas = (ModelUserMst)e.SelectedItem;
                 mID = (int)Datas.personid;
                 membername.Text = Datas.membername;
-                usertype.SelectedIndex = usertype.Items.IndexOf(PickerUserType.Where(x => x.usertype.Equals(Datas.usertype)).FirstOrDefault().usertypename.ToString());
+                usertype.SelectedIndex = usertype.Items.IndexOf(PickerUserType?.Where(x => x.usertype.Equals(Datas.usertype)).FirstOrDefault()?.usertypename.ToString());
                 AddEdit_Data.IsVisible = true;
             }
             ListDetail.SelectedItem = null;
@@ -120,8 +120,9 @@ namespace Community.Views
                 }
                 RowCounts.Text = String.Format("{0} રેકોર્ડ", ListViewData.Count());
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await DisplayAlert("Error", ex.Message, "Close");
             }
             overlay.IsVisible = false;
         }
@@ -166,9 +167,11 @@ namespace Community.Views
                 overlay.IsVisible = false;
                 await DisplayAlert("Message", content, "Ok");
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 IsBusy = false;
+                overlay.IsVisible = false;
+                await DisplayAlert("Error", ex.Message, "Close");
             }
         }
 
@@ -213,9 +216,11 @@ namespace Community.Views
                     await DisplayAlert("Message", content, "Ok");
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 IsBusy = false;
+                overlay.IsVisible = false;
+                await DisplayAlert("Error", ex.Message, "Close");
             }
             Notification_View.IsVisible = false;
         }
@@ -281,9 +286,11 @@ namespace Community.Views
                     else
                         await DisplayAlert("Message", content, "Ok");
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
                     IsBusy = false;
+                    overlay.IsVisible = false;
+                    await DisplayAlert("Error", ex.Message, "Close");
                 }
             }
         }
@@ -308,9 +315,11 @@ namespace Community.Views
                     else
                         await DisplayAlert("Message", content, "Ok");
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
                     IsBusy = false;
+                    overlay.IsVisible = false;
+                    await DisplayAlert("Error", ex.Message, "Close");
                 }
             }
         }

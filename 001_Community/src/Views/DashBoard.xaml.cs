@@ -118,9 +118,9 @@ namespace Community.Views
                     {
                         Console.WriteLine(ex.Message);
                     }
-                    InitData.StoreVersion = decimal.Parse(_storeversion);
+                    InitData.StoreVersion = decimal.TryParse(_storeversion, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out var storeVersion) ? storeVersion : 0;
                 }
-                var AppVer = decimal.Parse(InitData.AppVersion);
+                var AppVer = decimal.Parse(InitData.AppVersion, System.Globalization.CultureInfo.InvariantCulture);
                 if (AppVer < InitData.StoreVersion)
                 {
                     InitData.UpdateRequired = (int)((InitData.StoreVersion - AppVer) * 100);
@@ -131,6 +131,7 @@ namespace Community.Views
                     {
                         Application.Current.MainPage = new UpdateAppsRequired(InitData.StoreVersion);
                         InitData.isLoad = false;
+                        return;
                     }
                     if (await DisplayAlert("Confirmation", string.Format("New Version {0} is available on Store\nDo you update it", InitData.AppsVersion), "Yes", "No"))
                     {
@@ -489,7 +490,7 @@ namespace Community.Views
             noofpax.TextColor = Color.Black;
             if (!string.IsNullOrEmpty(noofpax.Text))
             {
-                mTotalAmount = (double.Parse(noofpax.Text) * mAmountPerPax);
+                mTotalAmount = ((double.TryParse(noofpax.Text, out double pax) ? pax : 0) * mAmountPerPax);
             }
             else
             {
@@ -502,7 +503,7 @@ namespace Community.Views
         {
             if (!string.IsNullOrEmpty(noofpax.Text))
             {
-                if (int.Parse(noofpax.Text) <= mTotalPerson)
+                if (int.TryParse(noofpax.Text, out int pax) && pax <= mTotalPerson)
                 {
                     EventSubmit.IsEnabled = false;
                     AddUpdateEventPresent();
@@ -569,8 +570,12 @@ namespace Community.Views
                     await DisplayAlert("Message", resultStr, "Ok");
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // The panel comes back with its entry, so the attendance can be sent again.
+                EventSubmit.IsEnabled = true;
+                centerview.IsVisible = true;
+                await DisplayAlert("Error", ex.Message, "Close");
             }
         }
         #endregion

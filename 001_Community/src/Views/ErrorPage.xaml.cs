@@ -41,8 +41,7 @@ namespace Community.Views
                     if (_URL != null)
                     {
                         InitData.URL = _URL.url.ToString();
-                        // HelpURL is rebuilt only here; switching back to the default leaves it on
-                        // the fallback address.
+                        // HelpURL follows the address each way.
                         InitData.HelpURL = InitData.URL + "help/";
                     }
                     else
@@ -53,13 +52,15 @@ namespace Community.Views
                         await firebaseHelper.AddURL("ApiURL", InitData.AppsIdentityName, InitData.URL);
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    await DisplayAlert("Error", ex.Message, "Close");
                 }
             }
             else
             { 
                 InitData.URL = "https://api-server.example/";
+                InitData.HelpURL = InitData.URL + "help/";
             }
             // Runs even when the lookup failed or threw, so the dashboard reopens on the unchanged
             // address.

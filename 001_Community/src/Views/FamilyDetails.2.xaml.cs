@@ -251,9 +251,11 @@ namespace Community.Views
                 await DisplayAlert("", stringData, "Ok");
                 Move_Data.IsVisible = false;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 IsBusy = false;
+                overlay.IsVisible = false;
+                await DisplayAlert("Error", ex.Message, "Close");
             }
         }
 
@@ -289,6 +291,7 @@ namespace Community.Views
 
         private void PicCity_SelectedIndexChanged(object sender, EventArgs e)
         {
+            if (PicCity.SelectedIndex < 0) return;
             mobiledigit = (int)PickerDatas_City.FirstOrDefault(x => x.cityname.Equals(PicCity.Items[PicCity.SelectedIndex])).mobiledigit;
             countrycode = PickerDatas_City.FirstOrDefault(x => x.cityname.Equals(PicCity.Items[PicCity.SelectedIndex])).countrycode;
             mobileno.MaxLength = mobiledigit;
@@ -554,9 +557,11 @@ namespace Community.Views
                     await DisplayAlert("Info", stringData, "Close");
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 IsBusy = false;
+                overlay.IsVisible = false;
+                await DisplayAlert("Error", ex.Message, "Close");
             }
         }
 

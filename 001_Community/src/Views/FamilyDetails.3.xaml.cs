@@ -37,9 +37,11 @@ namespace Community.Views
                 await DisplayAlert("", resulttt, "Ok");
                 return;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 IsBusy = false;
+                overlay.IsVisible = false;
+                await DisplayAlert("Error", ex.Message, "Close");
             }
         }
 
@@ -158,30 +160,39 @@ namespace Community.Views
 
         private async void BTN_CurrLocation_Clicked(object sender, EventArgs e)
         {
-            if (InitData.isGPSAvailable == false)
+            try
             {
-                DependencyService.Get<ILocSettings>().OpenSettings();
-                // After sending the user to settings, the availability flag is refreshed so the
-                // check below can proceed in the same tap.
-                await InitData.GetCurrentLocation();
+                if (InitData.isGPSAvailable == false)
+                {
+                    DependencyService.Get<ILocSettings>().OpenSettings();
+                    // After sending the user to settings, the availability flag is refreshed so the
+                    // check below can proceed in the same tap.
+                    await InitData.GetCurrentLocation();
+                }
+                if (InitData.isGPSAvailable == true)
+                {
+                    Location clocation = await Geolocation.GetLocationAsync(new GeolocationRequest(GeolocationAccuracy.High));
+                    // No fix: the postal code and the map stay as they are.
+                    if (clocation == null) return;
+                    var cLatitude = clocation.Latitude;
+                    var cLongitude = clocation.Longitude;
+
+                    // Only the postal code is taken from the reverse lookup; the stored home point is
+                    // left unchanged.
+                    IEnumerable<Placemark> placemarks = await Geocoding.GetPlacemarksAsync(cLatitude, cLongitude);
+
+                    Placemark placemark = placemarks?.FirstOrDefault();
+
+                    // With no placemark found, the postal code field is cleared.
+                    perpin.Text = placemark?.PostalCode;
+                    var mapspan = MapSpan.FromCenterAndRadius(
+                       new Position(cLatitude, cLongitude), Distance.FromMeters(50));
+                    myMaps.MoveToRegion(mapspan);
+                }
             }
-            if (InitData.isGPSAvailable == true)
+            catch (Exception ex)
             {
-                Location clocation = await Geolocation.GetLocationAsync(new GeolocationRequest(GeolocationAccuracy.High));
-                var cLatitude = clocation.Latitude;
-                var cLongitude = clocation.Longitude;
-
-                // Only the postal code is taken from the reverse lookup; the stored home point is
-                // left unchanged.
-                IEnumerable<Placemark> placemarks = await Geocoding.GetPlacemarksAsync(cLatitude, cLongitude);
-
-                Placemark placemark = placemarks?.FirstOrDefault();
-
-                // With no placemark found, the postal code field is cleared.
-                perpin.Text = placemark?.PostalCode;
-                var mapspan = MapSpan.FromCenterAndRadius(
-                   new Position(cLatitude, cLongitude), Distance.FromMeters(50));
-                myMaps.MoveToRegion(mapspan);
+                await DisplayAlert("Error", ex.Message, "Close");
             }
         }
     }

@@ -88,10 +88,9 @@ namespace Community.Views
                
 
             CultureInfo culture = new CultureInfo("en-US");
-            // Formats the date and parses it back, which keeps only the calendar date. Parsing
-            // uses the current culture, so "dd-MMM-yyyy" with English month names relies on that
-            // culture reading them.
-            DateTime DOB = DateTime.Parse(PicDOB.Date.ToString("dd-MMM-yyyy", culture));
+            // Formats the date and parses it back, which keeps only the calendar date. Both use
+            // en-US, so the English month names are read whatever the phone's language.
+            DateTime DOB = DateTime.Parse(PicDOB.Date.ToString("dd-MMM-yyyy", culture), culture);
             var DaysDiff = DateTime.Now - DOB.Date;
 
             // Age is approximated as days / 365, ignoring leap days. For example, 7,665 days gives
@@ -123,10 +122,10 @@ namespace Community.Views
                 if (string.IsNullOrEmpty(height.Text) || string.IsNullOrEmpty(weight.Text)) { isValid = true; ErrMsg += AppResources.Resources.ERRHeightWeight + "\n"; }
                 else
                 {
-                    // Height and weight are parsed with the current culture and throw on
-                    // non-numeric text, so they are only reached once both fields are non-empty.
-                    double kj = double.Parse(height.Text);
-                    if ((double.Parse(weight.Text) <= 0) || (kj <= 0)) { isValid = true; ErrMsg += AppResources.Resources.ERRHeightWeight + "\n"; }
+                    // The fields take only digits and dots, so they are read with a dot whatever the
+                    // phone's language; text that is not a number fails the check like a zero.
+                    double.TryParse(height.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out double kj);
+                    if ((!double.TryParse(weight.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out double kw) || kw <= 0) || (kj <= 0)) { isValid = true; ErrMsg += AppResources.Resources.ERRHeightWeight + "\n"; }
                 }
 
             }

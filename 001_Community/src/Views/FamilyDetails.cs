@@ -46,12 +46,12 @@ namespace Community.Views
 
                     // The stored name is split on single spaces into first, middle and last parts.
                     // For example "A B C" gives three parts. Extra words beyond the third are not
-                    // shown. When there are fewer parts, the middle and last fields keep whatever
-                    // text they held before.
+                    // shown. When there are fewer parts, the missing middle and last fields are
+                    // left empty.
                     var p = Datas.membername.Split(" ");
                     firstname.Text = (p[0]);
-                    if (p.Count() >= 2) midname.Text = (p[1]);
-                    if (p.Count() >= 3) lastname.Text = (p[2]);
+                    midname.Text = p.Count() >= 2 ? p[1] : "";
+                    lastname.Text = p.Count() >= 3 ? p[2] : "";
                     // oldName and oldMobileNo keep the values as loaded, so a later step can
                     // compare them with the edited ones.
                     oldName = Datas.membername;
@@ -80,7 +80,7 @@ namespace Community.Views
                     PicEducation_Type.SelectedIndex = PicEducation_Type.Items.IndexOf(Datas.education_type);
                     peraddr.Text = Datas.peraddr;
                     perarea.Text = Datas.perarea;
-                    PicCity.SelectedIndex = PicCity.Items.IndexOf(PickerDatas_City.FirstOrDefault(x => x.cityname.Equals(Datas.cityname)).cityname.ToString());
+                    PicCity.SelectedIndex = PicCity.Items.IndexOf(PickerDatas_City.FirstOrDefault(x => x.cityname.Equals(Datas.cityname))?.cityname.ToString());
                     perpin.Text = Datas.perpin;
                     PicResidentType.SelectedIndex = PicResidentType.Items.IndexOf(
                         Pickers[0].residenttype.FirstOrDefault(x => x.residentid.Equals(Convert.ToInt32(Datas.residentid))).residenttype.ToString());
@@ -166,6 +166,7 @@ namespace Community.Views
                         PicSellingArea.Text = Datas.businessdata[0].sellingarea ?? "All";
 
                         irow = 0;
+                        PicSellingArea.SelectedIndices.Clear();
                         foreach (var i in ListBusinessCityData)
                         {
                             // The selling-area text is tested for containment of each city name.
@@ -445,6 +446,8 @@ namespace Community.Views
             catch (Exception ex)
             {
                 IsBusy = false;
+                overlay.IsVisible = false;
+                await DisplayAlert("Error", ex.Message, "Close");
             }
         }
 
@@ -556,6 +559,7 @@ namespace Community.Views
             }
             catch (Exception ex)
             {
+                await DisplayAlert("Error", ex.Message, "Close");
             }
 
             overlay.IsVisible = false;
@@ -600,6 +604,8 @@ namespace Community.Views
             catch (Exception ex)
             {
                 IsBusy = false;
+                overlay.IsVisible = false;
+                await DisplayAlert("Error", ex.Message, "Close");
             }
         }
     }

@@ -141,13 +141,13 @@ namespace Community.Views
         {
             // The first row of the list supplies the city, address, area and pin code pre-filled
             // for the new member.
-            var Datas = ListViewData.FirstOrDefault();
-            PicCity.SelectedIndex = PicCity.Items.IndexOf(PickerDatas_City.FirstOrDefault(x => x.cityid.Equals(Datas.percityid)).cityname.ToString());
+            var Datas = ListViewData?.FirstOrDefault();
+            PicCity.SelectedIndex = PicCity.Items.IndexOf(PickerDatas_City?.FirstOrDefault(x => x.cityid.Equals(Datas?.percityid))?.cityname.ToString());
             PicRelation.IsEnabled = true;
 
             // A new member can only be added once the first listed member has a maternal home
             // longer than one character; otherwise an error is shown and the form stays closed.
-            if (Datas.maternalhome.Length > 1)
+            if (Datas?.maternalhome.Length > 1)
             {
                 isBusiness = false;
                 mID = 0;
@@ -305,6 +305,7 @@ namespace Community.Views
                         // Saving is left to the step where the code is confirmed.
                         return;
                     }
+                    SaveData();
                 }
                 else
                 {

@@ -45,16 +45,15 @@ namespace Community.Views
                         SplashImage.Source = _data._iconfile;
                         SplashImage.WidthRequest = 256;
                         SplashImage.HeightRequest = 256;
-                        // On any other platform StoreVersion keeps its prior value. decimal.Parse
-                        // follows the current culture, so a value such as "1.5" can fail where the
-                        // decimal separator is a comma.
+                        // On any other platform StoreVersion keeps its prior value. The server sends
+                        // the version with a dot whatever the phone's language.
                         if (Device.RuntimePlatform == Device.Android)
                         {
-                            InitData.StoreVersion = decimal.Parse(_data.ver_android); 
+                            InitData.StoreVersion = decimal.Parse(_data.ver_android, System.Globalization.CultureInfo.InvariantCulture); 
                         }
                         if (Device.RuntimePlatform == Device.iOS)
                         {
-                            InitData.StoreVersion = decimal.Parse(_data.ver_ios);
+                            InitData.StoreVersion = decimal.Parse(_data.ver_ios, System.Globalization.CultureInfo.InvariantCulture);
                         }
                         InitData.iosappstoreid = _data.appleid;
                         InitData.verdiff = _data.verdiff;

@@ -54,6 +54,7 @@ namespace Community.Views
 
         private void TxtMobile_TextChanged(object sender, TextChangedEventArgs e)
         {
+            if (PicCountryCode.SelectedIndex < 0) return;
             string strMobile = txtMobile.Text.Replace(".", "");
             strMobile = strMobile.Replace("-", "").Replace("#","").Replace("*","")
                 .Replace("+","").Replace(",","").Replace("(","").Replace(")","").Replace("/","")
@@ -61,19 +62,26 @@ namespace Community.Views
             int mobile_digit_max = PickerCountryCode.FirstOrDefault(x => x._countrycode.Equals(PicCountryCode.Items[PicCountryCode.SelectedIndex])).mobiledigit;
             if (strMobile.Length > mobile_digit_max)
             {
-                txtMobile.Text = e.OldTextValue;
+                // Resetting the text runs this handler again with a number already sent for: the
+                // flag keeps it from being sent twice.
+                mobileReset = true;
+                txtMobile.Text = e.OldTextValue ?? "";
                 return;
             }
-            if (strMobile.Length == mobile_digit_max)
+            // The code is sent once the number is clean: a number typed with separators is sent
+            // when the cleaned text comes back here.
+            if (strMobile.Length == mobile_digit_max && txtMobile.Text == strMobile && !mobileReset)
             {
                 SendOTP();
             }
+            mobileReset = false;
             if (txtMobile.Text.ToString() != strMobile)
             {
                 txtMobile.Text = strMobile;
             }
         }
         int otpcounter=0;
+        bool mobileReset;
         protected async void SendOTP()
         {
             if (otpcounter < 2)
@@ -238,7 +246,7 @@ namespace Community.Views
 
             if (InitData.curr_countrycode != "")
             {
-                ClassCountryCode listviews = PickerCountryCode.FirstOrDefault(x => x.mapcountrycode.Equals(InitData.curr_countrycode));
+                ClassCountryCode listviews = PickerCountryCode?.FirstOrDefault(x => x.mapcountrycode.Equals(InitData.curr_countrycode));
                 if (listviews != null)
                 {
                     PicCountryCode.SelectedIndex = PicCountryCode.Items.IndexOf(listviews._countrycode.ToString());

@@ -336,7 +336,7 @@ namespace Community.Views
             AgeRange.Minimum = mMinAge;
 
             int _matstatusid = PickerMarriageable.FirstOrDefault(x => x.membername.Equals(PicViewFor.Items[PicViewFor.SelectedIndex])).matstatus;
-            PicMatStatus.SelectedIndex = PicMatStatus.Items.IndexOf(PickerStatus.FirstOrDefault(x => x.statusid.Equals(Convert.ToInt32(_matstatusid))).statusname.ToString());
+            PicMatStatus.SelectedIndex = PicMatStatus.Items.IndexOf(PickerStatus?.FirstOrDefault(x => x.statusid.Equals(Convert.ToInt32(_matstatusid)))?.statusname.ToString());
 
             MemberAge.Text = string.Format("{0:##}", mAge);
 
@@ -367,7 +367,13 @@ namespace Community.Views
                 PicCommunityArea.ItemsSource = source_area;
                 PicCommunityArea.SelectedIndices = lis_area;
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                // Without the areas there is nothing to select below.
+                overlay.IsVisible = false;
+                await DisplayAlert("Error", ex.Message, "Close");
+                return;
+            }
 
             mResIndex = 0;
             List<int> lis = new List<int>();

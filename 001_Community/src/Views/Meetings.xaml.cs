@@ -131,7 +131,7 @@ namespace Community.Views
                         // The edit path wins over the QR and detail paths below. The picker is
                         // matched by meeting name text, so the row's meetingtype id is first
                         // mapped to its name through the loaded meeting types.
-                        PicMeetingType.SelectedIndex = PicMeetingType.Items.IndexOf(PickerDatas_MeetingType.FirstOrDefault(x => x.meetingtype.Equals(_items.meetingtype)).meetingname.ToString());
+                        PicMeetingType.SelectedIndex = PicMeetingType.Items.IndexOf(PickerDatas_MeetingType?.FirstOrDefault(x => x.meetingtype.Equals(_items.meetingtype))?.meetingname.ToString());
                         startdate.Date = _items.startdate;
                         starttime.Time = _items.startdate.TimeOfDay;
                         enddate.Time = _items.enddate.TimeOfDay;
@@ -351,8 +351,12 @@ namespace Community.Views
                     await DisplayAlert("Message", responseString, "Ok");
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // The form comes back with what was entered, so the save can be tried again.
+                overlay.IsVisible = false;
+                AddEdit_Data.IsVisible = true;
+                await DisplayAlert("Error", ex.Message, "Close");
             }
         }
 
@@ -382,8 +386,8 @@ namespace Community.Views
             if (mss == "")
             {
                 AddUpdateData();
-                // The form is hidden as soon as the save is started. It is not awaited, so a
-                // failed save does not reopen it.
+                // The form is hidden as soon as the save is started. It is not awaited; a failed
+                // save reopens it.
                 AddEdit_Data.IsVisible = false;
             }
             else
@@ -454,8 +458,10 @@ namespace Community.Views
                     await DisplayAlert("Message", _ResposeStringRental, "Ok");
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                overlay.IsVisible = false;
+                await DisplayAlert("Error", ex.Message, "Close");
             }
         }
 

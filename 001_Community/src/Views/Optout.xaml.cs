@@ -110,6 +110,13 @@ namespace Community.Views
                     var StrResponse = await client.PostAsync(_url, null);
                     var _response = await StrResponse.Content.ReadAsStringAsync();
                     List<OptOutFamilyModel> _model = JsonConvert.DeserializeObject<List<OptOutFamilyModel>>(_response);
+                    // An empty answer means the server did not opt the family out: the login stays.
+                    if (_model.Count == 0)
+                    {
+                        overlay.IsVisible = false;
+                        await DisplayAlert("Error", "Opt out failed", "Close");
+                        return;
+                    }
                     Application.Current.Properties.Remove("LoginID");
                     await Application.Current.SavePropertiesAsync();
                     if (Device.RuntimePlatform == Device.iOS)

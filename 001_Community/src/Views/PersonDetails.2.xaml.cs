@@ -169,9 +169,11 @@ namespace Community.Views
                 overlay.IsVisible = false;
                 await DisplayAlert("Message", stringSOC, "Ok");
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 IsBusy = false;
+                overlay.IsVisible = false;
+                await DisplayAlert("Error", ex.Message, "Close");
             }
         }
 

@@ -525,9 +525,11 @@ namespace Community.Views
                 overlay.IsVisible = false;
                 await DisplayAlert("Information", "Set as Committee Member Success....", "Ok");
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 IsBusy = false;
+                overlay.IsVisible = false;
+                await DisplayAlert("Error", ex.Message, "Close");
             }
         }
 
@@ -651,9 +653,11 @@ namespace Community.Views
                 isNewLoad = true;
                 CONT_ChangeCommunity.IsVisible = false;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 IsBusy = false;
+                overlay.IsVisible = false;
+                await DisplayAlert("Error", ex.Message, "Close");
             }
         }
 

@@ -36,9 +36,9 @@ namespace Community.Views
                         await DisplayAlert("Error", "Reference Mobile no. not exists", "Close");
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-
+                    await DisplayAlert("Error", ex.Message, "Close");
                 }
                 overlay.IsVisible = false;
             }
@@ -57,6 +57,7 @@ namespace Community.Views
 
         private void RefMobileNo_TextChanged(object sender, TextChangedEventArgs e)
         {
+            if (picCity.SelectedIndex < 0) return;
             int characters = PickerCity.FirstOrDefault(x => x.cityname.Equals(picCity.Items[picCity.SelectedIndex])).mobiledigit;
             if (RefMobileNo .Text.Length == characters)
             {
@@ -66,6 +67,7 @@ namespace Community.Views
 
         private void BTNResendOtp_Clicked(object sender, EventArgs e)
         {
+            if (picCity.SelectedIndex < 0) return;
             string countrycode = PickerCity.FirstOrDefault(x => x.cityname.Equals(picCity.Items[picCity.SelectedIndex])).countrycode;
             sendOTP(countrycode, MobileNo.Text);
         }
@@ -89,9 +91,9 @@ namespace Community.Views
                     InitData.HelpURL = PickerCommunityGroup.FirstOrDefault().helpurl;
                 }               
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                await DisplayAlert("Error", ex.Message, "Close");
             }
             overlay.IsVisible = false;
         }

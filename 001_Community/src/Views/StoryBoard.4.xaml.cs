@@ -177,9 +177,9 @@ namespace Community.Views
                 }
             };
             var dateLabel = new Label { FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)) };
-            // The date shows day, month and year in 24-hour time followed by AM/PM, for example
-            // "05-Mar-2024 14:30 PM".
-            dateLabel.SetBinding(Label.TextProperty, "storydate", stringFormat: "{0:dd-MMM-yyyy HH:mm tt}");
+            // The date shows day, month and year in 12-hour time followed by AM/PM, for example
+            // "05-Mar-2024 02:30 PM".
+            dateLabel.SetBinding(Label.TextProperty, "storydate", stringFormat: "{0:dd-MMM-yyyy hh:mm tt}");
             dateLabel.SetDynamicResource(VisualElement.StyleProperty, "GrayLabel");
             dateGrid.Children.Add(dateLabel, 0, 0);
             // The share button starts hidden and nothing in this file turns it on, so its handler

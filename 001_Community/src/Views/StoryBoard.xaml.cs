@@ -68,7 +68,7 @@ namespace Community.Views
                 var _response = await _HttpClient.PostAsync(InitData.URL + "storyboard/getstory" + "?personid=" + InitData.LoginID.ToString() + "&storyid=" + mStoryID.ToString(), null);
                 List < storyinfo > postss = JsonConvert.DeserializeObject<List<storyinfo>>(await _response.Content.ReadAsStringAsync());
 
-                if (postss != null)
+                if (postss != null && postss.Count > 0)
                 {
                     this.ListViewData = new ObservableCollection<storyinfo>(postss);
                     ListDetail.ItemsSource = this.ListViewData;
@@ -121,6 +121,10 @@ namespace Community.Views
             }
             catch (Exception e1)
             {
+                // Nothing is uploaded without a story, and the form stays open with what was entered.
+                overlay.IsVisible = false;
+                await DisplayAlert("Error", e1.Message, "Close");
+                return;
             }
             if (Media != null)
             {

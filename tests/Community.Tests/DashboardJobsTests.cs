@@ -293,8 +293,7 @@ namespace Community.Tests
             Screen.Type("noofpax", "3");
             Screen.Tap("EventSubmit");
             Until(() => Screen.Dialog != null);
-            Assert.Equal("Error", Screen.Dialog?.Title);
-            CloseDialogs();
+            AssertErrorSaid();
             Assert.True(Screen.Find<ContentView>("centerview").IsVisible);
             Assert.True(Screen.Find<Button>("EventSubmit").IsEnabled);
         }

@@ -3,7 +3,7 @@ using Xamarin.Forms;
 namespace Community.Views
 {
     /// <summary>
-    /// The named elements that DashBoard.3's InitializeComponent builds, and the loader of its tile
+    /// The named elements that InitializeComponent (DashBoard.View.cs) builds, and the loader of its tile
     /// template.
     /// </summary>
     public partial class DashBoard : ContentPage

@@ -90,7 +90,7 @@ namespace Community.Views
             header.Children.Add(headerType);
 
             ListDetail.Header = header;
-            ListDetail.ItemTemplate = new DataTemplate(CreateUserRow);
+            ListDetail.ItemTemplate = new DataTemplate(CreateUserCell);
             listLayout.Children.Add(ListDetail);
             rootLayout.Children.Add(listLayout);
 

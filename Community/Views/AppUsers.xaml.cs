@@ -47,7 +47,7 @@ namespace Community.Views
         }
         private void _Appring(object sender, EventArgs e)
         {
-            Title = Resources.Menu08;
+            Title = AppResources.Resources.Menu08;
         }
 
         private void ListDetail_Refreshing(object sender, EventArgs e)

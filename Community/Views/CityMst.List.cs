@@ -12,12 +12,6 @@ namespace Community.Views
 	public partial class CityMst : ContentPage
 	{
 		/// <summary>
-		/// The app's texts: inside the page, Resources.X means these rather than the page's
-		/// ResourceDictionary.
-		/// </summary>
-		private new class Resources : AppResources.Resources { }
-
-		/// <summary>
 		/// The cities of one country code, the list's group.
 		/// </summary>
 		private class CityGroup : List<ModelCityMst>
@@ -113,7 +107,7 @@ namespace Community.Views
 				groups.Add(group);
 			}
 			ListDetail.ItemsSource = groups;
-			RowCounts.Text = string.Format("{0} {1}", cities.Count(), Resources.NoOfRecords);
+			RowCounts.Text = string.Format("{0} {1}", cities.Count(), AppResources.Resources.NoOfRecords);
 		}
 
 		private void SearchinListView_TextChanged(object sender, TextChangedEventArgs e)

@@ -226,11 +226,11 @@ namespace Community.Views
 			flagsGrid.Children.Add(signupLabel, 0, 2);
 			flagsGrid.Children.Add(isSignup, 1, 2);
 
-			BtnSave = new Button { Text = Resources.BTNSave };
+			BtnSave = new Button { Text = AppResources.Resources.BTNSave };
 			BtnSave.Clicked += BtnSave_Clicked;
-			BtnDelete = new Button { Text = Resources.BTNDelete, IsVisible = false };
+			BtnDelete = new Button { Text = AppResources.Resources.BTNDelete, IsVisible = false };
 			BtnDelete.Clicked += BtnDelete_Clicked;
-			BtnClose = new Button { Text = Resources.BTNClose };
+			BtnClose = new Button { Text = AppResources.Resources.BTNClose };
 			BtnClose.Clicked += BtnClose_Clicked;
 			var buttonLayout = new StackLayout
 			{
@@ -414,7 +414,7 @@ namespace Community.Views
 				if (string.IsNullOrWhiteSpace(cityname.Text))
 				{				
 					cityname.Focus();
-					DependencyService.Get<IMessage>().ShortAlert(Resources.RegVldSelectCityName);
+					DependencyService.Get<IMessage>().ShortAlert(AppResources.Resources.RegVldSelectCityName);
 					// Focus is requested again after the alert has been showing for one second.
 					await Task.Delay(1000);
 					cityname.Focus();

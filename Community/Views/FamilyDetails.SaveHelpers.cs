@@ -19,7 +19,7 @@ namespace Community.Views
         readonly Dictionary<string, int> otpSent = new Dictionary<string, int>();
         const int otpLimit = 3;
 
-        private sealed partial class gj
+        private sealed partial class MemberCellTemplate
         {
             internal FamilyDetails root;
         }
@@ -73,11 +73,6 @@ namespace Community.Views
                 await DisplayAlert("Error", ex.Message, "Close");
             }
             overlay.IsVisible = false;
-        }
-
-        private void SaveData()
-        {
-            AddUpdateData();
         }
 
         /// <summary>

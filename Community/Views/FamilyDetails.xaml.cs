@@ -305,17 +305,17 @@ namespace Community.Views
                         // Saving is left to the step where the code is confirmed.
                         return;
                     }
-                    SaveData();
+                    AddUpdateData();
                 }
                 else
                 {
-                    SaveData();
+                    AddUpdateData();
                 }
                 return;
             }
             else 
             {
-                SaveData();
+                AddUpdateData();
             }
         }
 

@@ -234,7 +234,7 @@ namespace Community.Views
                     Navigation.PushAsync(new PersonDetails((int)datas.personid, mSrchFrom));
                 }
             }
-            ListDetail.SelectedItem = null;
+            listPersonDetails.SelectedItem = null;
         }
 
     }

@@ -15,7 +15,6 @@ namespace Community.Views
         private ObservableCollection<ClassSamajMst> PickerCommunity;
         private ObservableCollection<ClassCityMst> PickerNative, PickerCity;
         private ObservableCollection<ModelUserType> PickerUserType;
-        private ListView ListDetail => listPersonDetails;
 
         public PersonDetails(int PersonID, string SrchFrom, bool ShowFamilyBtn = true, int ViewFor = 0)
         {

@@ -237,8 +237,8 @@ namespace Community.Views
                         if (Datas.familypersons != null)
                         {
                             var _DatasPersons = new ObservableCollection<ClsPrivar>(JsonConvert.DeserializeObject<List<ClsPrivar>>(Datas.familypersons));
-                            ListDetail.ItemsSource = _DatasPersons;
-                            ListDetail.HeightRequest = _DatasPersons.Count * 81;
+                            listPersonDetails.ItemsSource = _DatasPersons;
+                            listPersonDetails.HeightRequest = _DatasPersons.Count * 81;
                         }
                         else
                         {

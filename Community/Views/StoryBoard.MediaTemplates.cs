@@ -15,9 +15,6 @@ namespace Community.Views
 {
     public partial class StoryBoard : ContentPage
     {
-        object LoadListDetailItemTemplate() => CreateStoryCell();
-        object LoadImageViewerItemTemplate() => CreateMediaEditorTemplate().CreateContent();
-        object CreateMediaItem() => CreateMediaViewerTemplate().CreateContent();
 
         DataTemplate CreateMediaViewerTemplate()
         {

@@ -106,7 +106,7 @@ namespace Community.Views
                     // returns medianame unchanged.
                     if (medialocation == "Server")
                     {
-                        return Helpers.InitData.URL + "storydata/" + medianame;
+                        return InitData.URL + "storydata/" + medianame;
 
                     }
                     else
@@ -123,7 +123,7 @@ namespace Community.Views
                     // "http" address. Otherwise "a.jpg" becomes InitData.URL + "storydata/a.jpg".
                     if (medialocation == "Server" && medianame.ToLower().StartsWith("http") == false)
                     {
-                        return new Uri(Helpers.InitData.URL + "storydata/" + medianame);
+                        return new Uri(InitData.URL + "storydata/" + medianame);
                     }
                     else
                     {

@@ -147,7 +147,7 @@ namespace Community.Views
                 IndicatorView = indiview,
                 HorizontalScrollBarVisibility = ScrollBarVisibility.Never,
                 BackgroundColor = Color.Transparent,
-                ItemTemplate = new DataTemplate(CreateMediaItem)
+                ItemTemplate = CreateMediaViewerTemplate()
             };
             imageViewer.SetBinding(ItemsView.ItemsSourceProperty, "media");
             mediaLayout.Children.Add(imageViewer);

@@ -44,7 +44,7 @@ namespace Community.Views {
 				IsPullToRefreshEnabled = true,
 				HasUnevenRows = true,
 				SeparatorVisibility = SeparatorVisibility.None,
-				ItemTemplate = new DataTemplate(LoadListDetailItemTemplate)
+				ItemTemplate = new DataTemplate(CreateStoryCell)
 			};
 			ListDetail.SetBinding(ListView.IsRefreshingProperty, "IsBusy", BindingMode.OneWay);
 			ListDetail.Refreshing += ListDetail_Refreshing;
@@ -87,7 +87,7 @@ namespace Community.Views {
 				HorizontalScrollBarVisibility = ScrollBarVisibility.Never,
 				BackgroundColor = Color.Transparent,
 				HeightRequest = 150,
-				ItemTemplate = new DataTemplate(LoadImageViewerItemTemplate)
+				ItemTemplate = CreateMediaEditorTemplate()
 			};
 			ImageViewer.SetBinding(ItemsView.ItemsSourceProperty, "Media");
 

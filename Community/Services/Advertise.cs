@@ -47,11 +47,11 @@ namespace Community.Services
         {
             try
             {
-                var content1 = new FormUrlEncodedContent(new[] {new KeyValuePair<string, string>("communityid", InitData.CommunityID.ToString()) });
-                var httpClient1 = new HttpClient();
+                var content = new FormUrlEncodedContent(new[] {new KeyValuePair<string, string>("communityid", InitData.CommunityID.ToString()) });
+                var httpClient = new HttpClient();
                 // The flags are sent in the query string as "True"/"False" from bool.ToString(),
                 // while the community id goes in the form body.
-                var AdvtResult = await httpClient1.PostAsync(InitData.URL + "Advertisment/GETAdvt?Dashboard="+ _isDashBoard.ToString() + "&FamilyDetails="+ _isFamilyDetails.ToString() + "&Matrimonial="+ _isMatrimonial.ToString() + "", content1);
+                var AdvtResult = await httpClient.PostAsync(InitData.URL + "Advertisment/GETAdvt?Dashboard="+ _isDashBoard.ToString() + "&FamilyDetails="+ _isFamilyDetails.ToString() + "&Matrimonial="+ _isMatrimonial.ToString(), content);
 
                 var AdvtContent = await AdvtResult.Content.ReadAsStringAsync();
                 ObservableCollection<ModelAdvertismentImage> _adv = new ObservableCollection<ModelAdvertismentImage>(JsonConvert.DeserializeObject<List<ModelAdvertismentImage>>(AdvtContent));

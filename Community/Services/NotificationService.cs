@@ -27,25 +27,25 @@ namespace Community.Services
             {
                 // The part after the first colon must be an integer; "PROFILE:42" opens person 42,
                 // while a missing or non-numeric part throws.
-                int iProfileID = int.Parse(mFCMCommand.Split(":")[1].ToString());
+                int iProfileID = int.Parse(mFCMCommand.Split(":")[1]);
                 currentpage.Navigation.PushAsync(new Views.PersonDetails(iProfileID, "NOTI", true,0));
             }
 
             if (mFCMCommand.ToUpper().StartsWith("STORYID"))
             {
-                int iStoryID = int.Parse(mFCMCommand.Split(":")[1].ToString());
+                int iStoryID = int.Parse(mFCMCommand.Split(":")[1]);
                 currentpage.Navigation.PushAsync(new Views.StoryBoard(iStoryID));
             }
 
             if (mFCMCommand.ToUpper().StartsWith("NEWSIGNUP"))
             {
-                int iSignUpId = int.Parse(mFCMCommand.Split(":")[1].ToString());
+                int iSignUpId = int.Parse(mFCMCommand.Split(":")[1]);
                 currentpage.Navigation.PushAsync(new Views.SignupInfo(iSignUpId));
             }
 
             if (mFCMCommand.ToUpper().StartsWith("REFSIGNUP"))
             {
-                int iSignUpId = int.Parse(mFCMCommand.Split(":")[1].ToString());
+                int iSignUpId = int.Parse(mFCMCommand.Split(":")[1]);
                 currentpage.Navigation.PushAsync(new Views.SignupInfo(iSignUpId));
             }
 

@@ -18,7 +18,7 @@ namespace Community.Services
     /// </summary>
     public class QRScanner
     {
-        Page zz;
+        Page page;
         string AppAsemblyName;
         /// <summary>
         /// Must be set before a code is read or Close is pressed, since it is invoked without a
@@ -26,9 +26,9 @@ namespace Community.Services
         /// </summary>
         public Action<string, string> ResultFromQR { get; set; }
 
-        public QRScanner(Page x, string AsemblyName)
+        public QRScanner(Page page, string AsemblyName)
         {
-            this.zz = x;
+            this.page = page;
             this.AppAsemblyName = AsemblyName;
             StartScanner();
         }
@@ -85,7 +85,7 @@ namespace Community.Services
                             // Scanning is stopped before the modal is popped so no further results
                             // arrive while it closes.
                             scannerPage.IsScanning = false;
-                            await zz.Navigation.PopModalAsync();
+                            await page.Navigation.PopModalAsync();
                         }
                     });
                 };
@@ -103,7 +103,7 @@ namespace Community.Services
                     {
                         // The scanner modal is closed first so the gallery picker opens from the
                         // underlying page.
-                        await zz.Navigation.PopModalAsync();
+                        await page.Navigation.PopModalAsync();
 
                         try
                         {
@@ -112,10 +112,9 @@ namespace Community.Services
                             {
                                 if (await CrossPermissions.Current.ShouldShowRequestPermissionRationaleAsync(Permission.Storage))
                                 {
-                                    await zz.DisplayAlert("Storage Permission", "Allow access your Storage", "OK");
+                                    await page.DisplayAlert("Storage Permission", "Allow access your Storage", "OK");
                                 }
-                                var results = await CrossPermissions.Current.RequestPermissionAsync<StoragePermission>();
-                                status = results;
+                                status = await CrossPermissions.Current.RequestPermissionAsync<StoragePermission>();
                             }
 
                             // first check if you already have a permission 
@@ -126,7 +125,7 @@ namespace Community.Services
                                 // though only picking is used.
                                 if (!CrossMedia.Current.IsPickPhotoSupported || !CrossMedia.Current.IsTakePhotoSupported)
                                 {
-                                    await zz.DisplayAlert("No Gallary", ":( Gallery not avaialble.", "OK");
+                                    await page.DisplayAlert("No Gallary", ":( Gallery not avaialble.", "OK");
                                     return;
                                 }
                                 var file = await CrossMedia.Current.PickPhotoAsync(new Plugin.Media.Abstractions.PickMediaOptions
@@ -148,7 +147,7 @@ namespace Community.Services
                         }
                         catch (Exception exc)
                         {
-                            await zz.DisplayAlert("Error", exc.Message, "OK");
+                            await page.DisplayAlert("Error", exc.Message, "OK");
                         }
 
 
@@ -170,7 +169,7 @@ namespace Community.Services
                     {
                         // An empty key and value signal that the user cancelled.
                         ResultFromQR("", "");
-                        await zz.Navigation.PopModalAsync();
+                        await page.Navigation.PopModalAsync();
 
                     });
                 };
@@ -192,7 +191,7 @@ namespace Community.Services
                 nav.ToolbarItems.Add(tbTorch);
                 nav.ToolbarItems.Add(tbClose);
 
-                await zz.Navigation.PushModalAsync(nav);
+                await page.Navigation.PushModalAsync(nav);
             }
             catch (Exception ex)
             {
@@ -206,28 +205,28 @@ namespace Community.Services
         /// </summary>
         void QRCommands(string commandlist)
         {
-            string[] aa = commandlist.Split(':');
-            if (aa[0].ToUpper() == InitData.DataScheme.ToUpper())
+            string[] parts = commandlist.Split(':');
+            if (parts[0].ToUpper() == InitData.DataScheme.ToUpper())
             {
-                Uri uri = new Uri(commandlist.ToString(), UriKind.Absolute);
+                Uri uri = new Uri(commandlist, UriKind.Absolute);
                 string s = uri.PathAndQuery.Trim('/');
                 if (uri.Host.ToUpper() == "PROFILE")
                 {
-                    aa[0] = "ProfileID";
-                    aa[1] = InitData.Decrypt(s);
+                    parts[0] = "ProfileID";
+                    parts[1] = InitData.Decrypt(s);
                 }
 
             }
 
             // Input with no colon is rejected as a wrong code; only the first two parts are passed
             // on.
-            if (aa.Count() > 1)
+            if (parts.Count() > 1)
             {
-                ResultFromQR(aa[0], aa[1]);
+                ResultFromQR(parts[0], parts[1]);
             }
             else
             {
-                zz.DisplayAlert("Error", "Wrong QR Code", "Close");
+                page.DisplayAlert("Error", "Wrong QR Code", "Close");
             }
         }
 

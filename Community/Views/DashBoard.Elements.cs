@@ -33,7 +33,7 @@ namespace Community.Views
         private TapGestureRecognizer btnClosePresented;
         private ContentView overlay;
 
-        class dk
+        class TileTemplateLoader
         {
             public object[] parentValues;
             public DashBoard root;

@@ -116,7 +116,7 @@ namespace Community.Views
                 HorizontalItemSpacing = 5
             };
             var dashboardItemTemplate = new DataTemplate();
-            ((IDataTemplate)dashboardItemTemplate).LoadTemplate = new dk
+            ((IDataTemplate)dashboardItemTemplate).LoadTemplate = new TileTemplateLoader
             {
                 parentValues = new object[] { dashboardItemTemplate, CollectionView_Dashboard, dashboardScroll, mainStack, rootLayout, this },
                 root = this

@@ -90,7 +90,7 @@ namespace Community.Views
                     try
                     {
                         using var webClient = new WebClient();
-                        var resultada = webClient.DownloadString(string.Format(url, Array.Empty<object>()));
+                        var resultada = webClient.DownloadString(url);
                         var Datanow = JsonConvert.DeserializeObject<Dictionary<string, object>>(resultada);
                         if (Datanow != null)
                         {
@@ -154,9 +154,8 @@ namespace Community.Views
             try
             {
                 var myHttpClient = new HttpClient();
-                var _dashboard1 = await myHttpClient.GetAsync(InitData.URL + "community/" + InitData.mCommunityID.ToString());
-                var _dashboard11 = _dashboard1.Content.ReadAsStringAsync();
-                var DataDashboard = new ObservableCollection<ModelCommunity>(JsonConvert.DeserializeObject<List<ModelCommunity>>(await _dashboard11));
+                var response = await myHttpClient.GetAsync(InitData.URL + "community/" + InitData.mCommunityID.ToString());
+                var DataDashboard = new ObservableCollection<ModelCommunity>(JsonConvert.DeserializeObject<List<ModelCommunity>>(await response.Content.ReadAsStringAsync()));
                 if (DataDashboard.Count > 0)
                 {
 #pragma warning disable CS8602
@@ -215,10 +214,8 @@ namespace Community.Views
         {
             try
             {
-                var myHttpClient = new HttpClient();
-                var _dashboard1 = await InitData.GetDataFromHostUrl(InitData.URL + "community/getdashboard?personid=" + InitData.LoginID.ToString() + "&communityid=" + InitData.mCommunityID.ToString(), "POST",null);
-                var _dashboard11 = _dashboard1.Content.ReadAsStringAsync();
-                var DataDashboard = new ObservableCollection<ModelCommunity>(JsonConvert.DeserializeObject<List<ModelCommunity>>(await _dashboard11));
+                var response = await InitData.GetDataFromHostUrl(InitData.URL + "community/getdashboard?personid=" + InitData.LoginID.ToString() + "&communityid=" + InitData.mCommunityID.ToString(), "POST",null);
+                var DataDashboard = new ObservableCollection<ModelCommunity>(JsonConvert.DeserializeObject<List<ModelCommunity>>(await response.Content.ReadAsStringAsync()));
                 if (DataDashboard.Count > 0)
                 {
 #pragma warning disable CS8602

@@ -4,7 +4,7 @@ using Xamarin.Forms.Internals;
 namespace Community.Views {
 	public partial class FamilyDetails : ContentPage {
 
-		private sealed partial class gj {
+		private sealed partial class MemberCellTemplate {
 			/// <summary>
 			/// Builds one list row per call; each row gets its own name scope, so the SWP_ names
 			/// are unique within a cell rather than across the page.

@@ -42,7 +42,7 @@ namespace Community.Views
                 IsPullToRefreshEnabled = true,
                 HasUnevenRows = true,
                 SeparatorVisibility = SeparatorVisibility.None,
-                ItemTemplate = new DataTemplate(new gj { root = this }.LoadDataTemplate)
+                ItemTemplate = new DataTemplate(new MemberCellTemplate { root = this }.LoadDataTemplate)
             };
             ListDetail.SetBinding(ListView.IsRefreshingProperty, new Binding("IsBusy", BindingMode.OneWay, source: this));
             ListDetail.Refreshing += ListDetail_Refreshing;

@@ -37,11 +37,11 @@ namespace Community.Views
                     // The empty-list check that follows does not protect against a null JSON body.
                     // Deserialize would then return null, and the ObservableCollection constructor
                     // throws, which is caught below.
-                    ObservableCollection<ClassTheme> Mp = new ObservableCollection<ClassTheme>(JsonConvert.DeserializeObject<List<ClassTheme>>(await response.Content.ReadAsStringAsync()));
-                    if (Mp.Count > 0)
+                    ObservableCollection<ClassTheme> themes = new ObservableCollection<ClassTheme>(JsonConvert.DeserializeObject<List<ClassTheme>>(await response.Content.ReadAsStringAsync()));
+                    if (themes.Count > 0)
                     {
                         // Only the first theme row is used; any further rows are ignored.
-                        var _data = Mp.FirstOrDefault();
+                        var _data = themes.FirstOrDefault();
                         SplashImage.Source = _data._iconfile;
                         SplashImage.WidthRequest = 256;
                         SplashImage.HeightRequest = 256;

@@ -190,7 +190,6 @@ namespace Community.Views
                     new KeyValuePair<string, string>("personid", InitData.LoginID.ToString()),
                     new KeyValuePair<string, string>("langcode", InitData.AppLanguage),
                 });
-            var client = new HttpClient();
             await InitData.GetDataFromHostUrl(InitData.URL + "Language/LanguageChange", "post", values);
 
             InitData.mLoginID = InitData.LoginID;

@@ -20,12 +20,12 @@ namespace Community.Views
     public partial class FamilyDetails : ContentPage
     {
         /// <summary>
-        /// Validates the whole form on save. Despite its name, isValid is set to true when any
-        /// check fails, and the record is saved only when it is still false at the end.
+        /// Validates the whole form on save. hasError is set to true when any check fails, and
+        /// the record is saved only when it is still false at the end.
         /// </summary>
         private async void btnAddUpdate_Clicked(object sender, EventArgs e)
         {
-            bool isValid = false;
+            bool hasError = false;
             string ErrMsg = "";
 
             int min_age = 0;
@@ -33,21 +33,21 @@ namespace Community.Views
             // selected: SelectedIndex of -1 throws here, and a text with no match leaves
             // tmpRelation null.
             ClsRelation tmpRelation = PickerDatas_Relation.FirstOrDefault(x => x.relation.Equals(PicRelation.Items[PicRelation.SelectedIndex]));
-            int isrelation = tmpRelation.relationid;
+            int relationid = tmpRelation.relationid;
 
-            ClsMatstatus tmpMatStatus = PickerDatas.FirstOrDefault(x => x.statusname.Equals(PicMatStatus.Items[PicMatStatus.SelectedIndex]));
+            ClsMatstatus tmpMatStatus = PickerDatas_MatStatus.FirstOrDefault(x => x.statusname.Equals(PicMatStatus.Items[PicMatStatus.SelectedIndex]));
             int matstatusid = tmpMatStatus.statusid;
 
            
 
             // Sets the minimum age by relation: 21 for these ids and 40 for 21 and 22. Any other
             // relation keeps a minimum of 0.
-            if (isrelation == 0 || isrelation == 1 || isrelation == 2 || isrelation == 3 || isrelation == 5 || isrelation == 11 || isrelation == 23)
+            if (relationid == 0 || relationid == 1 || relationid == 2 || relationid == 3 || relationid == 5 || relationid == 11 || relationid == 23)
             {
                 min_age = 21;
             }
 
-            if (isrelation == 21 || isrelation == 22)
+            if (relationid == 21 || relationid == 22)
             {
                 min_age = 40;
             }
@@ -65,19 +65,19 @@ namespace Community.Views
 
             // Each failing name field is focused in turn, so when several fail, the last one
             // (lastname) keeps the focus.
-            if (string.IsNullOrEmpty(firstname.Text) || firstname.Text.Length < 3) { isValid = true; firstname.BackgroundColor = Color.Red; firstname.TextColor = Color.White; firstname.Focus(); }
-            if (string.IsNullOrEmpty(midname.Text) || midname.Text.Length < 5) { isValid = true; midname.BackgroundColor = Color.Red; midname.TextColor = Color.White; midname.Focus(); }
-            if (string.IsNullOrEmpty(lastname.Text) || lastname.Text.Length < 3) { isValid = true; lastname.BackgroundColor = Color.Red; lastname.TextColor = Color.White; lastname.Focus(); }
+            if (string.IsNullOrEmpty(firstname.Text) || firstname.Text.Length < 3) { hasError = true; firstname.BackgroundColor = Color.Red; firstname.TextColor = Color.White; firstname.Focus(); }
+            if (string.IsNullOrEmpty(midname.Text) || midname.Text.Length < 5) { hasError = true; midname.BackgroundColor = Color.Red; midname.TextColor = Color.White; midname.Focus(); }
+            if (string.IsNullOrEmpty(lastname.Text) || lastname.Text.Length < 3) { hasError = true; lastname.BackgroundColor = Color.Red; lastname.TextColor = Color.White; lastname.Focus(); }
 
             if (matstatusid == 1 || matstatusid == 5)
             {
-                if (BirthPlace.Text == "" || BirthPlace.Text == null) { isValid = true; BirthPlace.BackgroundColor = Color.Red; BirthPlace.TextColor = Color.White; }
+                if (BirthPlace.Text == "" || BirthPlace.Text == null) { hasError = true; BirthPlace.BackgroundColor = Color.Red; BirthPlace.TextColor = Color.White; }
             }
 
-            if (string.IsNullOrEmpty(perarea.Text) || perarea.Text.Length < 3) { isValid = true; perarea.BackgroundColor = Color.Red; perarea.TextColor = Color.White; }
-            if (string.IsNullOrEmpty(maternalhome.Text)) { isValid = true; maternalhome.BackgroundColor = Color.Red; maternalhome.TextColor = Color.White; }
-            if (isMain == true) { if (string.IsNullOrEmpty(nativearea.Text) || nativearea.Text.Length < 3) { isValid = true; nativearea.BackgroundColor = Color.Red; nativearea.TextColor = Color.White; } }
-            if (string.IsNullOrEmpty(peraddr.Text) || peraddr.Text.Length < 15) { isValid = true; peraddr.BackgroundColor = Color.Red; peraddr.TextColor = Color.White; }
+            if (string.IsNullOrEmpty(perarea.Text) || perarea.Text.Length < 3) { hasError = true; perarea.BackgroundColor = Color.Red; perarea.TextColor = Color.White; }
+            if (string.IsNullOrEmpty(maternalhome.Text)) { hasError = true; maternalhome.BackgroundColor = Color.Red; maternalhome.TextColor = Color.White; }
+            if (isMain == true) { if (string.IsNullOrEmpty(nativearea.Text) || nativearea.Text.Length < 3) { hasError = true; nativearea.BackgroundColor = Color.Red; nativearea.TextColor = Color.White; } }
+            if (string.IsNullOrEmpty(peraddr.Text) || peraddr.Text.Length < 15) { hasError = true; peraddr.BackgroundColor = Color.Red; peraddr.TextColor = Color.White; }
 
 
 
@@ -97,7 +97,7 @@ namespace Community.Views
             // exactly 21.0, which is accepted even though 21 calendar years is about 7,670 days.
             if (DaysDiff.TotalDays / 365 < min_age)
             {
-                isValid = true;
+                hasError = true;
                 ErrMsg += AppResources.Resources.ERRWrongBirthDate + "\n";
             }
             // These user types skip the photo requirement, so this check must stay before the
@@ -107,31 +107,31 @@ namespace Community.Views
 
             if (PhotoImage == false)
             {
-                isValid = true;
+                hasError = true;
                 ErrMsg += AppResources.Resources.ERRPhotoRequired + "\n";
             }
 
-            if (PicRelation.IsEnabled == true && isrelation == 0)
-                { isValid = true; ErrMsg += "You select Wrong Relation\n"; }
+            if (PicRelation.IsEnabled == true && relationid == 0)
+                { hasError = true; ErrMsg += "You select Wrong Relation\n"; }
 
-            if(InitData.allrelation == false && PicMatStatus.SelectedIndex == 0 && isrelation == 9 )
-            { isValid = true; ErrMsg += AppResources.Resources.ERRNotValidRelation + "\n"; }
+            if(InitData.allrelation == false && PicMatStatus.SelectedIndex == 0 && relationid == 9 )
+            { hasError = true; ErrMsg += AppResources.Resources.ERRNotValidRelation + "\n"; }
 
             if (matstatusid == 1 || matstatusid == 5)
             {
-                if (string.IsNullOrEmpty(height.Text) || string.IsNullOrEmpty(weight.Text)) { isValid = true; ErrMsg += AppResources.Resources.ERRHeightWeight + "\n"; }
+                if (string.IsNullOrEmpty(height.Text) || string.IsNullOrEmpty(weight.Text)) { hasError = true; ErrMsg += AppResources.Resources.ERRHeightWeight + "\n"; }
                 else
                 {
                     // The fields take only digits and dots, so they are read with a dot whatever the
                     // phone's language; text that is not a number fails the check like a zero.
-                    double.TryParse(height.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out double kj);
-                    if ((!double.TryParse(weight.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out double kw) || kw <= 0) || (kj <= 0)) { isValid = true; ErrMsg += AppResources.Resources.ERRHeightWeight + "\n"; }
+                    double.TryParse(height.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out double heightValue);
+                    if ((!double.TryParse(weight.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out double weightValue) || weightValue <= 0) || (heightValue <= 0)) { hasError = true; ErrMsg += AppResources.Resources.ERRHeightWeight + "\n"; }
                 }
 
             }
             // This message has no trailing newline, so any message added after it runs onto the
             // same line.
-            if (isMain == true && mobileno.Text=="") { isValid = true;  ErrMsg += "Mobile No is required.....!"; }
+            if (isMain == true && mobileno.Text=="") { hasError = true;  ErrMsg += "Mobile No is required.....!"; }
             
 
 
@@ -142,39 +142,39 @@ namespace Community.Views
 
             if (InitData.UserType != 0 && iOccu == 3)
             {
-                if (string.IsNullOrEmpty(JobCompany.Text) || string.IsNullOrEmpty(JobDesignation.Text)) { isValid = true; ErrMsg += AppResources.Resources.ERRJobsData + "\n"; }
+                if (string.IsNullOrEmpty(JobCompany.Text) || string.IsNullOrEmpty(JobDesignation.Text)) { hasError = true; ErrMsg += AppResources.Resources.ERRJobsData + "\n"; }
             }
 
-            if ((STK_ResidentType.IsVisible == true) && (PicResidentType.SelectedIndex < 0)) { isValid = true; ErrMsg += AppResources.Resources.ResidentType + " Required."; }
+            if ((STK_ResidentType.IsVisible == true) && (PicResidentType.SelectedIndex < 0)) { hasError = true; ErrMsg += AppResources.Resources.ResidentType + " Required."; }
             if(matstatusid == 0)
             {
-                if (isrelation == 6 || isrelation == 8 || isrelation == 10)
+                if (relationid == 6 || relationid == 8 || relationid == 10)
                 {
-                    if (string.IsNullOrEmpty(inlaw_native.Text) || string.IsNullOrEmpty(husbandname.Text) || inlaw_native.Text.Length < 3 || husbandname.Text.Length < 3) { isValid = true; ErrMsg += AppResources.Resources.ERRInLawData + "\n"; }
+                    if (string.IsNullOrEmpty(inlaw_native.Text) || string.IsNullOrEmpty(husbandname.Text) || inlaw_native.Text.Length < 3 || husbandname.Text.Length < 3) { hasError = true; ErrMsg += AppResources.Resources.ERRInLawData + "\n"; }
                 }
             }
 
             if(isBusiness == true)
             {
-                if (PicCategory.SelectedIndex < 0) { isValid = true; ErrMsg += "Select Business Category\n"; }
-                if (PicBusinessCity.SelectedIndex < 0) { isValid = true; ErrMsg += "Select Business City\n"; }
-                if (businessname.Text == "" || businessname.Text==null) { isValid = true; businessname.BackgroundColor = Color.Red; businessname.TextColor = Color.White; }
-                if (description.Text == "" || description.Text == null || description.Text.Length<10) { isValid = true; description.BackgroundColor = Color.Red; description.TextColor = Color.White; }
-                if (businessaddress.Text == "" || businessaddress.Text == null || businessaddress.Text.Length < 10) { isValid = true; businessaddress.BackgroundColor = Color.Red; businessaddress.TextColor = Color.White; }
-                if (businessarea.Text == "" || businessarea.Text == null || businessarea.Text.Length < 3) { isValid = true; businessarea.BackgroundColor = Color.Red; businessarea.TextColor = Color.White; }
+                if (PicCategory.SelectedIndex < 0) { hasError = true; ErrMsg += "Select Business Category\n"; }
+                if (PicBusinessCity.SelectedIndex < 0) { hasError = true; ErrMsg += "Select Business City\n"; }
+                if (businessname.Text == "" || businessname.Text==null) { hasError = true; businessname.BackgroundColor = Color.Red; businessname.TextColor = Color.White; }
+                if (description.Text == "" || description.Text == null || description.Text.Length<10) { hasError = true; description.BackgroundColor = Color.Red; description.TextColor = Color.White; }
+                if (businessaddress.Text == "" || businessaddress.Text == null || businessaddress.Text.Length < 10) { hasError = true; businessaddress.BackgroundColor = Color.Red; businessaddress.TextColor = Color.White; }
+                if (businessarea.Text == "" || businessarea.Text == null || businessarea.Text.Length < 3) { hasError = true; businessarea.BackgroundColor = Color.Red; businessarea.TextColor = Color.White; }
 
             }
             
             // The home location is checked only when every other check has passed and the record
             // belongs to the logged-in user. A longitude of exactly 0 counts as not set. In that
             // case the method asks for the location and returns without saving.
-            if (isValid == false)
+            if (hasError == false)
             {
                 if (InitData.LoginID == mID)
                 {
                     if (mLongitude == 0)
                     {
-                        isValid = true;
+                        hasError = true;
                         ErrMsg +=  AppResources.Resources.HomeLocationError + "\n";
                         GetHomeLocation(true);
                         return;
@@ -188,7 +188,7 @@ namespace Community.Views
             {
                 if(txtOTP.Text == "" || mOTP != txtOTP.Text)
                 {
-                    isValid = true;
+                    hasError = true;
                     Cont_OTP.IsVisible = true;
                 }
             }
@@ -196,7 +196,7 @@ namespace Community.Views
             
 
 
-            if (isValid == false)
+            if (hasError == false)
             {
                 AddUpdateData();
             }

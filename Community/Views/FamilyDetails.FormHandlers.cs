@@ -212,23 +212,23 @@ namespace Community.Views
         }
         private async void Mobileno_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (((InputView)mobileno).Text.Length >= mobiledigit)
+            if (mobileno.Text.Length >= mobiledigit)
             {
-                if (await CheckMobileNo(((InputView)mobileno).Text, countrycode))
+                if (await CheckMobileNo(mobileno.Text, countrycode))
                 {
                     await DisplayAlert("Error", "Duplicate Mobile No.", "Ok");
-                    ((InputView)mobileno).Text = "";
+                    mobileno.Text = "";
                 }
             }
         }
         private async void Alternateno_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (((InputView)alternateno).Text.Length >= mobiledigit)
+            if (alternateno.Text.Length >= mobiledigit)
             {
-                if (await CheckMobileNo(((InputView)alternateno).Text, countrycode))
+                if (await CheckMobileNo(alternateno.Text, countrycode))
                 {
                     await DisplayAlert("Error", "Duplicate Alternate No.", "Ok");
-                    ((InputView)alternateno).Text = "";
+                    alternateno.Text = "";
                 }
             }
         }
@@ -313,25 +313,25 @@ namespace Community.Views
         private async void Mobileno_Unfocused(object sender, FocusEventArgs e)
         {
             overlay.IsVisible = true;
-            if (((InputView)mobileno).Text.Length >= mobiledigit)
+            if (mobileno.Text.Length >= mobiledigit)
             {
-                if (await CheckMobileNo(((InputView)mobileno).Text, countrycode))
+                if (await CheckMobileNo(mobileno.Text, countrycode))
                 {
                     await DisplayAlert("Error", "Duplicate Mobile No.", "Ok");
-                    ((InputView)mobileno).Text = "";
+                    mobileno.Text = "";
                 }
             }
-            if (((InputView)mobileno).Text != "" && isMain && oldMobileNo != ((InputView)mobileno).Text)
+            if (mobileno.Text != "" && isMain && oldMobileNo != mobileno.Text)
             {
                 try
                 {
-                    string URL = InitData.URL + "FamilyDetails/SendOTP?countrycode=" + countrycode + "&mobileno=" + ((InputView)mobileno).Text + "&emailid=" + ((InputView)emailid).Text + "&communityid=" + InitData.mCommunityID.ToString()+"&usertype="+InitData.UserType.ToString();
+                    string URL = InitData.URL + "FamilyDetails/SendOTP?countrycode=" + countrycode + "&mobileno=" + mobileno.Text + "&emailid=" + emailid.Text + "&communityid=" + InitData.mCommunityID.ToString()+"&usertype="+InitData.UserType.ToString();
                     HttpClient httpclient = new HttpClient();
                     var r = await httpclient.PostAsync(URL, null);
                     string stringData = await r.Content.ReadAsStringAsync();
                     mOTP = stringData;
-                    oldMobileNo = ((InputView)mobileno).Text;
-                    ((InputView)txtOTP).Text = "";
+                    oldMobileNo = mobileno.Text;
+                    txtOTP.Text = "";
                 }
                 catch (Exception ex)
                 {
@@ -343,11 +343,11 @@ namespace Community.Views
         }
         private void txtOTP_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (((InputView)txtOTP).Text.Length == otpDigit)
+            if (txtOTP.Text.Length == otpDigit)
             {
-                if (((InputView)txtOTP).Text != mOTP)
+                if (txtOTP.Text != mOTP)
                 {
-                    ((InputView)txtOTP).Text = "";
+                    txtOTP.Text = "";
                     DisplayAlert("Ohhh", "Wrong OTP", "Close");
                 }
                 else
@@ -391,8 +391,8 @@ namespace Community.Views
         {
             try
             {
-                int imarr = (int)PickerDatas.FirstOrDefault(x => x.statusname.Equals(PicMatStatus.Items[PicMatStatus.SelectedIndex])).statusid;
-                if (imarr == 1 || imarr == 5)
+                int matstatusid = (int)PickerDatas_MatStatus.FirstOrDefault(x => x.statusname.Equals(PicMatStatus.Items[PicMatStatus.SelectedIndex])).statusid;
+                if (matstatusid == 1 || matstatusid == 5)
                 {
                     GRD_HeightWeight.IsVisible = true;
                     BirthDetails.IsVisible = true;
@@ -407,9 +407,9 @@ namespace Community.Views
                     weight.Text = "0.00";
                 }
 
-                int m_relationid;
-                m_relationid = (int)PickerDatas_Relation.FirstOrDefault(x => x.relation.Equals(PicRelation.Items[PicRelation.SelectedIndex])).relationid;
-                if (imarr == 0 && (m_relationid == 6 || m_relationid == 8 || m_relationid == 10))
+                int relationid;
+                relationid = (int)PickerDatas_Relation.FirstOrDefault(x => x.relation.Equals(PicRelation.Items[PicRelation.SelectedIndex])).relationid;
+                if (matstatusid == 0 && (relationid == 6 || relationid == 8 || relationid == 10))
                 {
                     GRD_InLawInfo.IsVisible = true;
                 }
@@ -476,7 +476,7 @@ namespace Community.Views
 
         private void PicCountry_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (((InputView)PicCountry).Text.Split(",").Count() > 1)
+            if (PicCountry.Text.Split(",").Count() > 1)
             {
                 int count = 0;
 
@@ -493,7 +493,7 @@ namespace Community.Views
 
         private void PicCommunityAreaTitle_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (((InputView)PicCommunityAreaTitle).Text.Split(",").Count() > 1)
+            if (PicCommunityAreaTitle.Text.Split(",").Count() > 1)
             {
                 int count = 0;
 

@@ -29,12 +29,12 @@ namespace Community.Views
                 FormUrlEncodedContent formContent = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("personid", mID.ToString()) });
                 HttpClient httpClient = new HttpClient();
                 var response = await httpClient.PostAsync(InitData.URL + "familydetails/Seperate", formContent);
-                var resulttt = await response.Content.ReadAsStringAsync();
+                var result = await response.Content.ReadAsStringAsync();
                 // The list is reloaded before the server's reply is shown, so the separated person
                 // disappears first.
                 LoadData();
                 overlay.IsVisible = false;
-                await DisplayAlert("", resulttt, "Ok");
+                await DisplayAlert("", result, "Ok");
                 return;
             }
             catch (Exception ex)
@@ -102,15 +102,15 @@ namespace Community.Views
                 if (mLatitude != 0)
                 {
                     LBLLatiLong.Text = string.Format("{0}: {1}, {2}: {3}", AppResources.Resources.Latitude, mLatitude, AppResources.Resources.Longitude, mLongitude);
-                    Position pincodepostion = new Position(mLatitude, mLongitude);
+                    Position homePosition = new Position(mLatitude, mLongitude);
                     var pinlist = new List<myCurrPlace>
                     {
-                        new myCurrPlace {currposition = pincodepostion, MyName = ""},
+                        new myCurrPlace {currposition = homePosition, MyName = ""},
                     };
                     myMaps.ItemsSource = pinlist;
 
                     var mapspan = MapSpan.FromCenterAndRadius(
-                                     pincodepostion, Distance.FromMeters(100));
+                                     homePosition, Distance.FromMeters(100));
 
                     if (zoom)
                     {

@@ -494,8 +494,8 @@ namespace Community.Views
                     PickerDatas_Gender = new ObservableCollection<Models.ClsGender>(Pickers[0].gendertype);
                     PicGender.ItemsSource = PickerDatas_Gender;
 
-                    PickerDatas = new ObservableCollection<Models.ClsMatstatus>(Pickers[0].matstatusmst);
-                    PicMatStatus.ItemsSource = PickerDatas;
+                    PickerDatas_MatStatus = new ObservableCollection<Models.ClsMatstatus>(Pickers[0].matstatusmst);
+                    PicMatStatus.ItemsSource = PickerDatas_MatStatus;
 
                     PickerDatas_Relation = new ObservableCollection<Models.ClsRelation>(Pickers[0].relationmst);
                     PicRelation.ItemsSource = PickerDatas_Relation;

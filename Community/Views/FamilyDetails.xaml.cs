@@ -28,7 +28,7 @@ namespace Community.Views
         ObservableCollection<ClsGender> PickerDatas_Gender;
         ObservableCollection<ClsOccupation> PickerDatas_Occupation;
         ObservableCollection<ClsRelation> PickerDatas_Relation;
-        ObservableCollection<ClsMatstatus> PickerDatas;
+        ObservableCollection<ClsMatstatus> PickerDatas_MatStatus;
         bool isInit = true;
         int otpDigit = 4;
         ObservableCollection<MatrimonialCountry> ListCountryData;
@@ -260,8 +260,7 @@ namespace Community.Views
 
         private async void BtnSave_Clicked(object sender, EventArgs e)
         {
-            bool _DataValid = (ValidateData());
-            if (!_DataValid)
+            if (!ValidateData())
             {
                  DisplayAlert("Error", Community.AppResources.Resources.ERRDataMissing, "Ok");
                 return;

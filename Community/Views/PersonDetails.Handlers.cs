@@ -157,17 +157,17 @@ namespace Community.Views
 
                 var pickerValue = (int)PickerUserType.FirstOrDefault(x => x.usertypename.Equals(usertype.Items[usertype.SelectedIndex])).usertype;
 
-                var SOC = new FormUrlEncodedContent(new[]
+                var formContent = new FormUrlEncodedContent(new[]
                 {new KeyValuePair<string, string>("personid",mPersonID.ToString()), new KeyValuePair<string, string>("usertype", pickerValue.ToString())
                                 });
 
-                var clientSOC = new System.Net.Http.HttpClient();
-                var responseSOC = await clientSOC.PostAsync(InitData.URL + "appusers", SOC);
-                var stringSOC = await responseSOC.Content.ReadAsStringAsync();
+                var client = new System.Net.Http.HttpClient();
+                var response = await client.PostAsync(InitData.URL + "appusers", formContent);
+                var result = await response.Content.ReadAsStringAsync();
 
                 AddEdit_Rights.IsVisible = false;
                 overlay.IsVisible = false;
-                await DisplayAlert("Message", stringSOC, "Ok");
+                await DisplayAlert("Message", result, "Ok");
             }
             catch (Exception ex)
             {
@@ -197,16 +197,16 @@ namespace Community.Views
             overlay.IsVisible = true;
             try
             {
-                var SOC = new FormUrlEncodedContent(new[]
+                var formContent = new FormUrlEncodedContent(new[]
                 {
                 new KeyValuePair<string, string>("personid",mPersonID.ToString()),
                 new KeyValuePair<string, string>("notesfamilyid", InitData.FamilyID.ToString()),
                 new KeyValuePair<string, string>("profilenotes",profilenotes.Text)
                                 });
 
-                var clientSOC = new System.Net.Http.HttpClient();
-                var responseSOC = await clientSOC.PostAsync(InitData.URL + "familydetails/SaveProfileNotes", SOC);
-                var stringSOC = await responseSOC.Content.ReadAsStringAsync();
+                var client = new System.Net.Http.HttpClient();
+                var response = await client.PostAsync(InitData.URL + "familydetails/SaveProfileNotes", formContent);
+                var result = await response.Content.ReadAsStringAsync();
 
                 AddEdit_Notes.IsVisible = false;
                 LoadData();

@@ -225,12 +225,12 @@ namespace Community.Views
 
                         if (Datas.businessinfo != null)
                         {
-                           var ___Busniss = JsonConvert.DeserializeObject<List<businessinfo>>(Datas.businessinfo).FirstOrDefault();
+                           var business = JsonConvert.DeserializeObject<List<businessinfo>>(Datas.businessinfo).FirstOrDefault();
                             STK_BusinessInfo.IsVisible = true;
-                            LBLbusinessname.Text = ___Busniss.businessname;
-                            LBLbusinesscategory.Text = ___Busniss.categoryname;
-                            LBLdescription.Text = ___Busniss.description;
-                            LBLbusinessaddress.Text = ___Busniss.businessaddress + "\n" + ___Busniss.businessarea + "\n" + ___Busniss.cityname;
+                            LBLbusinessname.Text = business.businessname;
+                            LBLbusinesscategory.Text = business.categoryname;
+                            LBLdescription.Text = business.description;
+                            LBLbusinessaddress.Text = business.businessaddress + "\n" + business.businessarea + "\n" + business.cityname;
                         }
                         btnFamilyTreeIcon.IsVisible = true;
                         btnMyNotes.IsVisible = true;

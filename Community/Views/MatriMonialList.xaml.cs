@@ -83,7 +83,6 @@ namespace Community.Views
             }
             else
             {
-                var item = e.SelectedItem;
                 ClsMatriMonial mMatriMonial = (ClsMatriMonial)e.SelectedItem;
                 mPersonID = (int)mMatriMonial.personid;
                 mMemberName = mMatriMonial.membername;

@@ -28,20 +28,20 @@ namespace Community.Views
                 // changes.
                 membername.SetDynamicResource(Label.StyleProperty, "ListViewContentDetails");
 
-                var membername1 = new Label();
+                var memberComma = new Label();
                 // Separators are their own labels so the comma sits flush against the preceding
                 // name while the next name's left margin supplies the gap.
-                membername1.Text = ",";
-                membername1.SetDynamicResource(Label.StyleProperty, "ListViewContentDetails");
+                memberComma.Text = ",";
+                memberComma.SetDynamicResource(Label.StyleProperty, "ListViewContentDetails");
 
                 var nativename = new Label();
                 nativename.SetBinding(Label.TextProperty, "nativename");
                 nativename.SetDynamicResource(Label.StyleProperty, "ListViewContentDetails");
                 nativename.Margin = new Thickness(10, 0, 0, 0);
 
-                var nativename1 = new Label();
-                nativename1.Text = ",";
-                nativename1.SetDynamicResource(Label.StyleProperty, "ListViewContentDetails");
+                var nativeComma = new Label();
+                nativeComma.Text = ",";
+                nativeComma.SetDynamicResource(Label.StyleProperty, "ListViewContentDetails");
 
                 var cityname = new Label();
                 cityname.SetBinding(Label.TextProperty, "cityname");
@@ -54,9 +54,9 @@ namespace Community.Views
                 // Native, City" with exactly 10 units after each comma.
                 horizontalLayout.Spacing = 0;
                 horizontalLayout.Children.Add(membername);
-                horizontalLayout.Children.Add(membername1);
+                horizontalLayout.Children.Add(memberComma);
                 horizontalLayout.Children.Add(nativename);
-                horizontalLayout.Children.Add(nativename1);
+                horizontalLayout.Children.Add(nativeComma);
                 horizontalLayout.Children.Add(cityname);
 
                 StackLayout VerticalLayout = new StackLayout();

@@ -257,10 +257,10 @@ namespace Community.Views
             overlay.IsVisible = true;
             try
             {
-                HttpClient _ClientRental = new HttpClient();
-                var _ResponseRental = await _ClientRental.GetAsync(InitData.URL + "meeting/meetingtype");
-                var _ResposeStringRental = await _ResponseRental.Content.ReadAsStringAsync();
-                var items = JsonConvert.DeserializeObject<List<ModelMeetingType>>(_ResposeStringRental);
+                HttpClient client = new HttpClient();
+                var response = await client.GetAsync(InitData.URL + "meeting/meetingtype");
+                var responseString = await response.Content.ReadAsStringAsync();
+                var items = JsonConvert.DeserializeObject<List<ModelMeetingType>>(responseString);
 
                 PickerDatas_MeetingType = new ObservableCollection<ModelMeetingType>(items);
 
@@ -445,17 +445,17 @@ namespace Community.Views
                 // typeval is computed but not sent. The delete call uses only mID.
                 int typeval = PickerDatas_MeetingType.FirstOrDefault(x => x.meetingname.Equals(PicMeetingType.Items[PicMeetingType.SelectedIndex])).meetingtype;
 
-                HttpClient _ClientRental = new HttpClient();
-                var _ResponseRental = await _ClientRental.PostAsync(InitData.URL + "Meeting/DeleteMeeting?meetingid=" + mID, null);
-                var _ResposeStringRental = await _ResponseRental.Content.ReadAsStringAsync();
+                HttpClient client = new HttpClient();
+                var response = await client.PostAsync(InitData.URL + "Meeting/DeleteMeeting?meetingid=" + mID, null);
+                var responseString = await response.Content.ReadAsStringAsync();
 
                 LoadData();
                 overlay.IsVisible = false;
                 // The check is case-insensitive. Any reply containing "success" is treated as done
                 // and shows no alert.
-                if (!_ResposeStringRental.ToUpper().Contains("SUCCESS"))
+                if (!responseString.ToUpper().Contains("SUCCESS"))
                 {
-                    await DisplayAlert("Message", _ResposeStringRental, "Ok");
+                    await DisplayAlert("Message", responseString, "Ok");
                 }
             }
             catch (Exception ex)
@@ -475,13 +475,13 @@ namespace Community.Views
             overlay.IsVisible = true;
             try
             {
-                HttpClient _ClientRental = new HttpClient();
-                var _ResponseRental = await _ClientRental.PostAsync(InitData.URL + "Meeting/GetMeetingsPresent?meetingid=" + mID, null);
-                var _ResposeStringRental = await _ResponseRental.Content.ReadAsStringAsync();
+                HttpClient client = new HttpClient();
+                var response = await client.PostAsync(InitData.URL + "Meeting/GetMeetingsPresent?meetingid=" + mID, null);
+                var responseString = await response.Content.ReadAsStringAsync();
 
-                if (_ResposeStringRental != "" && _ResposeStringRental != null)
+                if (responseString != "" && responseString != null)
                 {
-                    var items = JsonConvert.DeserializeObject<List<ModelPresent>>(_ResposeStringRental);
+                    var items = JsonConvert.DeserializeObject<List<ModelPresent>>(responseString);
 
                     ListViewPresent = new ObservableCollection<ModelPresent>(items);
                     ListPresents.ItemsSource = ListViewPresent;

@@ -166,7 +166,6 @@ namespace Community.Views
             {
                 var uri = new Uri(string.Format(InitData.URL + "storyboard/AddMedia", string.Empty));
 
-                HttpClient client = new HttpClient();
                 MultipartFormDataContent form = new MultipartFormDataContent();
                 byte[] data;
                 using (System.IO.MemoryStream ms = new System.IO.MemoryStream())
@@ -232,24 +231,24 @@ namespace Community.Views
 
         private void Button_Clicked(object sender, EventArgs e)
         {
-            Button lbtnSales = sender as Button;
-            var _lquestion = lbtnSales.BindingContext as storyinfo;
-            mID = _lquestion.storyid;
-            txtStoryDescription.Text = _lquestion.storydescription;
-            PicCommunityArea.Text = _lquestion.communityarea ;
-            PicCommunityGroup.Text = _lquestion.communityareagroup ;
+            Button button = sender as Button;
+            var story = button.BindingContext as storyinfo;
+            mID = story.storyid;
+            txtStoryDescription.Text = story.storydescription;
+            PicCommunityArea.Text = story.communityarea ;
+            PicCommunityGroup.Text = story.communityareagroup ;
             BtnDelete.IsVisible = true;
-            ImageViewer.ItemsSource = _lquestion.media;
+            ImageViewer.ItemsSource = story.media;
             Media = new ObservableCollection<mediadata>();
-            if (_lquestion.media != null)
+            if (story.media != null)
             {
-                for (int x = 0; x< _lquestion.media.Count;x++)
+                for (int x = 0; x< story.media.Count;x++)
                 {
                     mediadata _objdata = new mediadata()
                     {
-                        mediaid = _lquestion.media[x].mediaid,
-                        medialocation = _lquestion.media[x].medialocation,
-                        medianame = _lquestion.media[x].medianame
+                        mediaid = story.media[x].mediaid,
+                        medialocation = story.media[x].medialocation,
+                        medianame = story.media[x].medianame
                     };
                     Media.Add(_objdata);
                 }
@@ -447,17 +446,17 @@ namespace Community.Views
         }
         private void btnDescription_Clicked(object sender, EventArgs e)
         {
-            Button lbtnSales = sender as Button;
-            var _lquestion = lbtnSales.BindingContext as storyinfo;
-            if (_lquestion.isLink)
+            Button button = sender as Button;
+            var story = button.BindingContext as storyinfo;
+            if (story.isLink)
             {
-                if (_lquestion.storydescription.ToLower().Contains("youtu.be") || _lquestion.storydescription.ToLower().Contains("youtube"))
+                if (story.storydescription.ToLower().Contains("youtu.be") || story.storydescription.ToLower().Contains("youtube"))
                 {
-                    Launcher.OpenAsync(new Uri(_lquestion.storydescription));
+                    Launcher.OpenAsync(new Uri(story.storydescription));
                 }
                 else
                 {
-                    Navigation.PushAsync(new OpenWebView(_lquestion.storydescription));
+                    Navigation.PushAsync(new OpenWebView(story.storydescription));
                 }
             }
         }

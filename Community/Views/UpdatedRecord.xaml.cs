@@ -79,7 +79,7 @@ namespace Community.Views
 
             var searchButton = new ImageButton();
             Grid.SetColumn(searchButton, 2);
-            searchButton.Source = (ImageSource)((IMarkupExtension)new ImageFromResource { Source = "Community.Images.icon_dashboard_search.png" }).ProvideValue(null);
+            searchButton.Source = (ImageSource)new ImageFromResource { Source = "Community.Images.icon_dashboard_search.png" }.ProvideValue(null);
             searchButton.WidthRequest = 32;
             searchButton.Clicked += ImageButton_Clicked;
             searchGrid.Children.Add(searchButton);
@@ -164,12 +164,12 @@ namespace Community.Views
             var nameColumnWidth = new OnPlatform<GridLength>();
             nameColumnWidth.Platforms.Add(new On { Platform = new List<string> { "iOS" }, Value = GridLength.Star });
             nameColumnWidth.Platforms.Add(new On { Platform = new List<string> { "Android" }, Value = GridLength.Star });
-            nameGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)nameColumnWidth });
+            nameGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = nameColumnWidth });
 
             var languageColumnWidth = new OnPlatform<GridLength>();
             languageColumnWidth.Platforms.Add(new On { Platform = new List<string> { "iOS" }, Value = new GridLength(0) });
             languageColumnWidth.Platforms.Add(new On { Platform = new List<string> { "Android" }, Value = new GridLength(0) });
-            nameGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)languageColumnWidth });
+            nameGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = languageColumnWidth });
 
             var nameFrame = new Frame();
             nameFrame.SetDynamicResource(VisualElement.StyleProperty, "EditorFrame");

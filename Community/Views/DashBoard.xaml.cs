@@ -522,10 +522,10 @@ namespace Community.Views
                     if (_confirm == true)
                     {
                         Title = "";
-                        var _idresponse = InitData.FamilyID.ToString() + "-" + mEventID.ToString() + "-" + noofpax.Text;
+                        var orderRef = InitData.FamilyID.ToString() + "-" + mEventID.ToString() + "-" + noofpax.Text;
                         await Navigation.PushAsync(new PaymentPaytm(
                             InitData.LoginID.ToString(), 
-                            _idresponse,
+                            orderRef,
                             mTotalAmount.ToString(),
                             InitData.merchantid + "," + InitData.merchantkey + "," + InitData.industrytype + "," + InitData.transactionurl + "," + InitData.transactionwebsite + "," + InitData.transactionstatusurl,
                             InitData.URL + "paytm/EventCallBack"));

@@ -98,11 +98,11 @@ namespace Community.Views
             });
                     HttpClient client = new HttpClient();
                     var ls = JsonConvert.DeserializeObject<List<OTPModel>>(await (await client.PostAsync(InitData.URL + "Login", values)).Content.ReadAsStringAsync());
-                    ObservableCollection<OTPModel> listviews = new ObservableCollection<OTPModel>(ls);
+                    ObservableCollection<OTPModel> otps = new ObservableCollection<OTPModel>(ls);
 
-                    if (listviews.Count > 0)
+                    if (otps.Count > 0)
                     {
-                        OTPModel otp = listviews.FirstOrDefault();
+                        OTPModel otp = otps.FirstOrDefault();
                         InitData.LoginID = (int)otp.personid;
                         InitData.mOTP = otp.otp;
                         InitData.MobileNo = otp.mobileno;
@@ -245,10 +245,10 @@ namespace Community.Views
 
             if (InitData.curr_countrycode != "")
             {
-                ClassCountryCode listviews = PickerCountryCode?.FirstOrDefault(x => x.mapcountrycode.Equals(InitData.curr_countrycode));
-                if (listviews != null)
+                ClassCountryCode currentCountry = PickerCountryCode?.FirstOrDefault(x => x.mapcountrycode.Equals(InitData.curr_countrycode));
+                if (currentCountry != null)
                 {
-                    PicCountryCode.SelectedIndex = PicCountryCode.Items.IndexOf(listviews._countrycode.ToString());
+                    PicCountryCode.SelectedIndex = PicCountryCode.Items.IndexOf(currentCountry._countrycode.ToString());
                 }
             }
         }

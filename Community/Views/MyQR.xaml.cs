@@ -22,16 +22,16 @@ namespace Community.Views
             Title = mMemberName;
             lblMemberName.Text = mMemberName;
 
-            var toolbarItemNotification = new ToolbarItem();
-            toolbarItemNotification = new ToolbarItem
+            var shareItem = new ToolbarItem();
+            shareItem = new ToolbarItem
             {
 
                 IconImageSource = "icon_toolbar_forward.png"
 
 
             };
-            toolbarItemNotification.Clicked += BTNShare_Clicked;
-            ToolbarItems.Add(toolbarItemNotification);
+            shareItem.Clicked += BTNShare_Clicked;
+            ToolbarItems.Add(shareItem);
 
 
         }

@@ -45,8 +45,8 @@ namespace Community.Views
             {
                 string _url = InitData.URL + "Optout/GetFirstPerson?personid=" + InitData.LoginID.ToString(); 
                 var client = new HttpClient();
-                var StrResponse = await client.PostAsync(_url, null);
-                var _response = await StrResponse.Content.ReadAsStringAsync();
+                var response = await client.PostAsync(_url, null);
+                var _response = await response.Content.ReadAsStringAsync();
 
                 List<OptOutModel> _model = JsonConvert.DeserializeObject<List<OptOutModel>>(_response);
                 if (_model.Count > 0)
@@ -70,8 +70,8 @@ namespace Community.Views
             {
                 string _url = InitData.URL + "Optout/SendCode?personid=" + InitData.LoginID.ToString();
                 var client = new HttpClient();
-                var StrResponse = await client.PostAsync(_url, null);
-                var _response = await StrResponse.Content.ReadAsStringAsync();
+                var response = await client.PostAsync(_url, null);
+                var _response = await response.Content.ReadAsStringAsync();
                 List<OptOutModel> _model = JsonConvert.DeserializeObject<List<OptOutModel>>(_response);
                 if (_model.Count > 0)
                 {
@@ -107,8 +107,8 @@ namespace Community.Views
                 {
                     string _url = InitData.URL + "Optout?familyid=" + mFamilyID.ToString()+"&personid="+InitData.LoginID.ToString()+"&membername="+InitData.UserName;
                     var client = new HttpClient();
-                    var StrResponse = await client.PostAsync(_url, null);
-                    var _response = await StrResponse.Content.ReadAsStringAsync();
+                    var response = await client.PostAsync(_url, null);
+                    var _response = await response.Content.ReadAsStringAsync();
                     List<OptOutFamilyModel> _model = JsonConvert.DeserializeObject<List<OptOutFamilyModel>>(_response);
                     // An empty answer means the server did not opt the family out: the login stays.
                     if (_model.Count == 0)

@@ -18,12 +18,12 @@ namespace Community.Views
                 overlay.IsVisible = true;
                 try
                 {
-                    int CityId = PickerNative.FirstOrDefault(x => x.cityname.Equals(picNative.Items[picNative.SelectedIndex])).cityid;
+                    int NativeCityId = PickerNative.FirstOrDefault(x => x.cityname.Equals(picNative.Items[picNative.SelectedIndex])).cityid;
                     int CommunityId = PickerCommunity.FirstOrDefault(x => x.communityalias.Equals(PicCommunity.Items[PicCommunity.SelectedIndex])).communityid;
-                    int CityId1 = PickerCity.FirstOrDefault(x => x.cityname.Equals(picCity.Items[picCity.SelectedIndex])).cityid;
+                    int ResidentCityId = PickerCity.FirstOrDefault(x => x.cityname.Equals(picCity.Items[picCity.SelectedIndex])).cityid;
                     string refMobileNo = Uri.EscapeDataString((RefMobileNo.Text ?? "").Replace("'", "''"));
                     HttpClient request = new HttpClient();
-                    var results = await (await request.PostAsync(InitData.URL + "sql/GetJsonResult?query=sp_getnativeidfromMobileNo '" + refMobileNo + "'," + CityId.ToString() + "," + CityId1.ToString() + "," + CommunityId.ToString(), null)).Content.ReadAsStringAsync();
+                    var results = await (await request.PostAsync(InitData.URL + "sql/GetJsonResult?query=sp_getnativeidfromMobileNo '" + refMobileNo + "'," + NativeCityId.ToString() + "," + ResidentCityId.ToString() + "," + CommunityId.ToString(), null)).Content.ReadAsStringAsync();
                     if (results != "")
                     {
                         ObservableCollection<ClassRefMobileNo> data = new ObservableCollection<ClassRefMobileNo>(JsonConvert.DeserializeObject<List<ClassRefMobileNo>>(results));

@@ -24,5 +24,4 @@ namespace Community.Views.ReceiptView { }
 namespace Community.Views.MyFamily { }
 namespace Firebase.Crashlytics { }
 namespace Firebase.Analytics { }
-namespace zxing.common { }
 namespace com.paytm.pgsdk { }

@@ -2,7 +2,7 @@
 namespace Community.Views
 {
     using System.IO;
-    using zxing.common;
+    using ZXing.Common;
     using System.Collections.Generic;
     using ZXing.Mobile;
     using com.paytm.pgsdk;

@@ -218,18 +218,6 @@ namespace Phone
 
         // ---------------------------------------------------------------- acting
 
-        /// <summary>Runs an input: marks the dump, runs it as the UI, drains. A PhoneException from the input itself is thrown.</summary>
-        static void Act(Action action)
-        {
-            Mark();
-            var error = UiQueue.Invoke(action);
-            UiQueue.Drain();
-            if (error is PhoneException)
-            {
-                throw error;
-            }
-        }
-
         static void RequireNoDialog()
         {
             var d = Dialogs.Current;
@@ -253,14 +241,14 @@ namespace Phone
                 RequireNoDialog();
             }
             var target = Find(nameOrText);
-            Act(() => TapElement(target));
+            Run(() => TapElement(target));
         }
 
         /// <summary>Taps an element.</summary>
         public static void Tap(object element)
         {
             RequireNoDialog();
-            Act(() => TapElement(element));
+            Run(() => TapElement(element));
         }
 
         /// <summary>Is the element on screen (it and every layout holding it visible, up to its page)?</summary>
@@ -319,7 +307,7 @@ namespace Phone
                     ((IMenuItemController)m).Activate();
                     return;
                 case Button b:
-                    ((IButtonController)b).SendClicked();
+                    b.SendClicked();
                     return;
                 case ImageButton ib:
                     ib.SendClicked();
@@ -453,7 +441,7 @@ namespace Phone
                 RequireNoDialog();
             }
             var target = Find(name);
-            Act(() => TypeInto(target, text ?? ""));
+            Run(() => TypeInto(target, text ?? ""));
         }
 
         static void TypeInto(object target, string text)
@@ -464,7 +452,7 @@ namespace Phone
             {
                 case SearchBar sb:
                     sb.Text = text;
-                    ((ISearchBarController)sb).OnSearchButtonPressed();
+                    sb.OnSearchButtonPressed();
                     return;
                 case InputView iv:
                     if (iv.IsReadOnly)
@@ -586,7 +574,7 @@ namespace Phone
         {
             RequireNoDialog();
             var target = Find(name);
-            Act(() =>
+            Run(() =>
             {
                 RequireEnabled(target);
                 if (target is Picker p)
@@ -628,7 +616,7 @@ namespace Phone
             {
                 throw new PhoneException($"{Describe(target)} has nothing to check");
             }
-            Act(() => TapElement(target));
+            Run(() => TapElement(target));
         }
 
         // ---------------------------------------------------------------- lists
@@ -730,7 +718,7 @@ namespace Phone
         {
             RequireNoDialog();
             var target = FindList(list);
-            Act(() =>
+            Run(() =>
             {
                 if (target is ListView lv)
                 {
@@ -861,7 +849,7 @@ namespace Phone
             {
                 throw new PhoneException($"row {index} has no swipe item \"{itemText}\" (it has: {string.Join(", ", items.Select(SwipeText))})");
             }
-            Act(() =>
+            Run(() =>
             {
                 switch (chosen)
                 {
@@ -903,7 +891,7 @@ namespace Phone
                 UiQueue.Drain();
                 return;
             }
-            Act(() =>
+            Run(() =>
             {
                 var chain = VisibleChain;
                 var flyout = chain.OfType<FlyoutPage>().LastOrDefault(f => f.IsPresented);
@@ -937,7 +925,7 @@ namespace Phone
             var flyout = VisibleChain.OfType<FlyoutPage>().FirstOrDefault() ?? throw new PhoneException($"no menu on {PageLabel(Visible)}");
             if (!flyout.IsPresented)
             {
-                Act(() => flyout.IsPresented = true);
+                Run(() => flyout.IsPresented = true);
             }
             if (string.IsNullOrEmpty(rowOrText))
             {
@@ -948,7 +936,7 @@ namespace Phone
             {
                 if (list != null)
                 {
-                    Act(() =>
+                    Run(() =>
                     {
                         if (list is ListView lv)
                         {
@@ -973,12 +961,12 @@ namespace Phone
                 {
                     throw new PhoneException($"the menu has {tappable.Count} entries: no entry {n}");
                 }
-                Act(() => TapElement(tappable[n]));
+                Run(() => TapElement(tappable[n]));
                 return;
             }
             var target = TreeWithRows(flyout.Flyout).FirstOrDefault(e => string.Equals(TextOf(e)?.Trim(), rowOrText.Trim(), StringComparison.OrdinalIgnoreCase))
                 ?? throw new PhoneException($"the menu has no \"{rowOrText}\"");
-            Act(() => TapElement(target));
+            Run(() => TapElement(target));
         }
 
         public static void Menu(int row) => Menu(row.ToString(CultureInfo.InvariantCulture));
@@ -992,7 +980,7 @@ namespace Phone
             {
                 throw new PhoneException($"{Describe(lv)} cannot be pulled to refresh now");
             }
-            Act(() => ((IListViewController)lv).SendRefreshing());
+            Run(() => lv.SendRefreshing());
         }
 
         /// <summary>Lets virtual time pass: timers due fire, then the queue drains.</summary>

@@ -1,4 +1,4 @@
-// Stand-in for the app's backend: admin calls (ENDPOINTS.md "Admin: users, meetings, cities") and
+// Stand-in for the app's backend: admin calls (users, meetings, cities) and
 // the push-sending ones (notification/send, misc/sendlogout, misc/sendBulklogout): pushes are
 // recorded in Store.Notifications, nothing is sent.
 namespace Community.Server;

@@ -1,4 +1,4 @@
-// Stand-in for the app's backend: families and persons (ENDPOINTS.md "Family and persons"):
+// Stand-in for the app's backend: families and persons:
 // member lists and lookups, add/update/delete, photo, move/separate, profile view, favourites,
 // messages, notes, rights, updated records.
 using System.Globalization;

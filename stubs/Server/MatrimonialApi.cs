@@ -1,5 +1,4 @@
-// Stand-in for the app's backend: matrimonial search and the story board (ENDPOINTS.md
-// "Matrimonial" and "Stories").
+// Stand-in for the app's backend: matrimonial search and the story board.
 namespace Community.Server;
 
 public static class MatrimonialApi

@@ -1,6 +1,5 @@
 // Stand-in for the app's backend: start-up, theme, session, login, sign-up, opt-out, dashboard,
-// adverts, events and files (ENDPOINTS.md sections "Start, theme, session", "Sign-up and opt-out",
-// "Dashboard and services").
+// adverts, events and files.
 namespace Community.Server;
 
 public static class StartApi
